@@ -1,0 +1,292 @@
+using System.Collections;
+using System.Collections.Generic;
+using Lib.TweenAnimation;
+using UnityEngine;
+
+public class GameOverPopup : UEPopup
+{
+    [SerializeField] private GameObject            retryObj;
+
+    [SerializeField] private GameObject            extraLifeAdObj;
+    [SerializeField] private GameObject            extraLifeUseObj;
+    [SerializeField] private GameObject            extraLifeBuyObj;
+
+    [SerializeField] private TMPro.TextMeshProUGUI countText;
+    [SerializeField] private GameObject resultObj;
+
+    [SerializeField] private GameObject resultBonusObj;
+    [SerializeField] private TMPro.TextMeshProUGUI gainCoinText;
+    [SerializeField] private TMPro.TextMeshProUGUI userBonusCoinText;
+    [SerializeField] private TMPro.TextMeshProUGUI adBounsCoinText;
+
+    [SerializeField] private RectTransform bonusCoinParent;
+    [SerializeField] private RectTransform bonusCoinTarget;
+
+    private readonly int bonusCoinSpawnMaxY = -125;
+    private readonly int bonusCoinSpawnMinY = -600;
+
+    private readonly int bonusCoinSpawnMaxX = 400;
+    private readonly int bonusCoinSpawnMinX = -400;
+
+
+    private List<RectTransform> bonusCoins;
+
+    private int retryCount = 9;
+    private double adBonusCoin;
+
+    private bool resultSent;
+
+    private Vector3 velocity;
+
+    public static GameOverPopup ShowPopup()
+    {
+        var popup = GetInstantiateComponent<GameOverPopup>("Prefabs/Popups/GameOverPopup");
+        popup.Show();
+
+        return popup;
+    }
+
+    public void Show()
+    {
+        base.Show(DEFAULT_TWEEN_DURATION);
+
+        InitData();
+
+        StartCoroutine(StartRetry());
+    }
+
+    public void Hide()
+    {
+        base.Hide(DEFAULT_TWEEN_DURATION);
+    }
+
+    public void OnClickHome()
+    {
+        GameObjectSingleton<SoundManager>.Instance.PlayButtonClick();
+        LobbyUI.NeedUpdateUserInfo = true;
+        GameObjectSingleton<DataManager>.Instance.AccGameOverCount++;
+        GameObjectSingleton<GameManager>.Instance.MoveToScene(Scene.LOBBY);
+
+        var chapterMeta = GameObjectSingleton<MetaDataManager>.Instance.GetChapterMeta((int)(GameObjectSingleton<GameManager>.Instance.SelectedChapterId));
+        if (GameObjectSingleton<DataManager>.Instance.CanPlayInterstitial() && chapterMeta != null && Random.Range(0, 100) < chapterMeta.ad_fail )
+        {
+            GameObjectSingleton<AdmobManager>.Instance.CheckAndShowInterstitial();
+        }
+
+        Hide();
+    }
+
+    public void OnClickRetryAd()
+    {
+        GameObjectSingleton<SoundManager>.Instance.PlayButtonClick();
+
+        if (GameObjectSingleton<AdmobManager>.Instance.CheckRewardBasedVideo())
+        {
+            GameObjectSingleton<AdmobManager>.Instance.PlayReward((success) =>
+            {
+                if (success)
+                {
+                    GameObjectSingleton<InGameManager>.Instance.ReadyToContinuePlay();
+                    Hide();
+                }
+
+            });
+        }
+        else
+        {
+            MessagePopup.ShowPopup("Sorry,\nThere are no videos available.", "OK", null, null, null);
+        }
+    }
+
+    public void OnClickRetryHeart()
+    {
+        GameObjectSingleton<SoundManager>.Instance.PlayButtonClick();
+
+        StopAllCoroutines();
+        GameObjectSingleton<InGameManager>.Instance.UseHeart++;
+        GameObjectSingleton<InGameUI>.Instance.UpdateHeartText();
+        GameObjectSingleton<InGameManager>.Instance.ReadyToContinuePlay();
+        Hide();
+    }
+
+    public void OnClickBuyHeart()
+    {
+        GameObjectSingleton<SoundManager>.Instance.PlayButtonClick();
+
+        StopAllCoroutines();
+
+        var shopData = GameObjectSingleton<MetaDataManager>.Instance.CashShops.Find(shop => shop.id == 80003);
+        if (shopData != null)
+        {
+            GameObjectSingleton<PurchaseManager>.Instance.BuyItem(shopData.product_id, (result, orderId) =>
+            {
+                if (result)
+                {
+                    GameObjectSingleton<NetworkManager>.Instance.PaymentCash(shopData.product_id, orderId, (state, payment) =>
+                    {
+                        if (state == NetworkState.NETWORK_COMPLETE)
+                        {
+                            GameObjectSingleton<InGameUI>.Instance.UpdateHeartText();
+                            StartCoroutine(StartRetry());
+                        }
+                        else
+                        {
+                            StartCoroutine(StartRetry());
+                        }
+                    });
+                }
+                else
+                {
+                    StartCoroutine(StartRetry());
+                }
+            });
+        }
+        else
+        {
+            StartCoroutine(StartRetry());
+        }
+    }
+
+    public void OnClickBouns()
+    {
+        GameObjectSingleton<SoundManager>.Instance.PlayButtonClick();
+
+        if (GameObjectSingleton<AdmobManager>.Instance.CheckRewardBasedVideo())
+        {
+            GameObjectSingleton<AdmobManager>.Instance.PlayReward((success) =>
+            {
+                if (success)
+                {
+                    adBonusCoin = Mathf.Ceil((float)GameObjectSingleton<InGameManager>.Instance.UserBonusCoin / 2f);
+                    SendResultBonus();
+                }
+            });
+        }
+        else
+        {
+            MessagePopup.ShowPopup("Sorry,\nThere are no videos available.", "OK", null, null, null);
+        }
+    }
+
+    public void OnClickRetryCountDown()
+    {
+        if (retryCount > 0)
+        {
+            retryCount--;
+        }
+        countText.text = retryCount.ToString();
+
+        if (retryCount == 0)
+        {
+            StopAllCoroutines();
+            retryObj.SetActive(false);
+            resultObj.SetActive(true);
+
+            SendResult();
+        }
+    }
+
+    private void InitData()
+    {
+        retryCount = 9;
+
+        gainCoinText.text = Dorteria.Utils.FormatNumber(GameObjectSingleton<InGameManager>.Instance.UserBonusCoin);
+        userBonusCoinText.text = GameObjectSingleton<DataManager>.Instance.UserData.BonusData.bonus_rate + "%";
+        adBounsCoinText.text = Dorteria.Utils.FormatNumber(Mathf.Ceil((float)GameObjectSingleton<InGameManager>.Instance.UserBonusCoin / 2f));
+    }
+
+    private IEnumerator StartRetry()
+    {
+        extraLifeAdObj.SetActive(true);
+
+        var heart = GameObjectSingleton<DataManager>.Instance.UserData.heart - GameObjectSingleton<InGameManager>.Instance.UseHeart + GameObjectSingleton<InGameManager>.Instance.GetHeart;
+        extraLifeBuyObj.SetActive(heart == 0);
+        extraLifeUseObj.SetActive(heart > 0);
+
+        while (retryCount > 0)
+        {
+            countText.text = retryCount.ToString();
+            yield return new WaitForSeconds(1);
+            retryCount--;
+        }
+
+        retryObj.SetActive(false);
+        resultObj.SetActive(true);
+
+        SendResult();
+    }
+
+    /// <summary>
+    /// 게임 결과 서버 프로토콜 보냄
+    /// </summary>
+    private void SendResult()
+    {
+        {
+            var getCoin = GameObjectSingleton<InGameManager>.Instance.UserBonusCoin;
+
+            if (GameObjectSingleton<GameManager>.Instance.SelectedChapterId == GameObjectSingleton<DataManager>.Instance.UserChapter)
+            {
+                GameObjectSingleton<DataManager>.Instance.UserData.stage = GameObjectSingleton<InGameManager>.Instance.CurStage;
+            }
+
+            GameObjectSingleton<NetworkManager>.Instance.SaveGameResult((double)getCoin, GameObjectSingleton<InGameManager>.Instance.GetHeart, GameObjectSingleton<InGameManager>.Instance.UseHeart, (state, result) =>
+            {
+            });
+
+            resultSent = true;
+        }
+    }
+
+    /// <summary>
+    /// 광고 보고, 두배받기 클릭시 결과 서버 보냄
+    /// </summary>
+    private void SendResultBonus()
+    {
+        LoadingPop.ShowPopup();
+        {
+            var getCoin = adBonusCoin;
+
+            GameObjectSingleton<NetworkManager>.Instance.SaveGameResult((double)getCoin, 0, 0, (state, result) =>
+            {
+                LoadingPop.HidePopup();
+                if (state == NetworkState.NETWORK_COMPLETE)
+                {
+                    resultBonusObj.SetActive(false);
+                    StartCoroutine(ShowBounsCoinGet());
+                }
+            });
+        }
+    }
+
+    private IEnumerator ShowBounsCoinGet()
+    {
+        bonusCoins = new List<RectTransform>();
+
+        for (int i = 0; i < bonusCoinParent.childCount; i++)
+        {
+            bonusCoins.Add(bonusCoinParent.GetChild(i).GetComponent<RectTransform>());
+        }
+
+        foreach (var coinObj in bonusCoins)
+        {
+            coinObj.anchoredPosition = new Vector2(Random.Range(bonusCoinSpawnMinX, bonusCoinSpawnMaxX), Random.Range(bonusCoinSpawnMinY, bonusCoinSpawnMaxY));
+            coinObj.gameObject.SetActive(true);
+            yield return new WaitForEndOfFrame();
+        }
+
+        yield return new WaitForSeconds(0.5f);
+
+        var baseCoin = GameObjectSingleton<InGameManager>.Instance.UserBonusCoin;
+        var bonusAddedCoin = GameObjectSingleton<InGameManager>.Instance.UserBonusCoin + adBonusCoin;
+
+        var count = 0;
+        foreach (var coinObj in bonusCoins)
+        {
+            yield return new WaitForSeconds(Random.Range(0.025f, 0.05f));
+            coinObj.gameObject.SetActive(false);
+            gainCoinText.text = Dorteria.Utils.FormatNumber(Mathf.Lerp((float)baseCoin, (float)bonusAddedCoin, ((float)++count / (float)bonusCoins.Count)));
+        }
+
+        gainCoinText.text = Dorteria.Utils.FormatNumber(bonusAddedCoin);
+    }
+}

@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+public class InGameTest : MonoBehaviour
+{
+    public List<ChapterMeta> ChapterMetas;
+    public List<StageMeta> StageMetas;
+    void Start()
+    {
+        SpecData spec = new SpecData();
+        spec.Chapter = ChapterMetas;
+        spec.Stage = StageMetas;
+        GameObjectSingleton<MetaDataManager>.Instance.SetData(spec);
+    }
+}

@@ -1,0 +1,20 @@
+using UnityEngine;
+
+public class LobbyGuideUI : MonoBehaviour
+{
+    [SerializeField] GuideType guideType;
+
+    public void OnClickGuide()
+    {
+        switch (this.guideType)
+        {
+            case GuideType.Upgrade:
+                {
+                    gameObject.SetActive(false);
+                    GameObjectSingleton<LobbyTabUI>.Instance.MoveToUpgrade();
+                    PreferenceManager.SetBoolPreferce(Pref.SHOW_UPGRADE_GUIDE, true);
+                }
+                break;
+        }
+    }
+}

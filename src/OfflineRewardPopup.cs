@@ -1,0 +1,66 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class OfflineRewardPopup : UEPopup
+{
+    [SerializeField]    private Text                valueText;
+
+    public static OfflineRewardPopup ShowPopup()
+    {
+        var popup = GetInstantiateComponent<OfflineRewardPopup>("Prefabs/Popups/OfflineRewardPopup");
+        popup.Show();
+
+        return popup;
+    }
+
+    public void Show()
+    {
+        base.Show(DEFAULT_TWEEN_DURATION);
+
+        valueText.text = Dorteria.Utils.FormatNumber(GameObjectSingleton<DataManager>.Instance.UserInfo.offlineRewardCoin);
+    }
+
+    public void Hide()
+    {
+        base.Hide(DEFAULT_TWEEN_DURATION);
+    }
+
+    public void OnClickGet()
+    {
+        GameObjectSingleton<SoundManager>.Instance.PlayButtonClick();
+
+        LoadingPop.ShowPopup();
+        GetAdReward("null");
+    }
+
+    public void OnClickGetDouble()
+    {
+        GameObjectSingleton<SoundManager>.Instance.PlayButtonClick();
+
+        if (GameObjectSingleton<AdmobManager>.Instance.CheckRewardBasedVideo())
+        {
+            GameObjectSingleton<AdmobManager>.Instance.PlayReward((success) =>
+            {
+                if (success)
+                {
+                    GetAdReward("ad");
+                }
+            });
+        }
+        else
+        {
+            MessagePopup.ShowPopup("Sorry,\nThere are no videos available.", "OK", null, null, null);
+        }
+    }
+
+    private void GetAdReward(string type)
+    {
+        LoadingPop.ShowPopup();
+        GameObjectSingleton<NetworkManager>.Instance.GetOfflineReward(type, (state, result) =>
+        {
+            LoadingPop.HidePopup();
+            Hide();
+            GameObjectSingleton<LobbyChapterUI>.Instance.UpdateTimeReward();
+        });
+    }
+}

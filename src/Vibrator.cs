@@ -1,0 +1,30 @@
+using UnityEngine;
+
+public class Vibrator : MonoBehaviour
+{
+    private static readonly AndroidJavaObject AndroidVibrator = null;
+
+    /// <summary>
+    /// Looks up the Android vibrator service once, through the current Unity activity.
+    /// </summary>
+    static Vibrator()
+    {
+        AndroidVibrator = new AndroidJavaClass("com.unity3d.player.UnityPlayer")
+            .GetStatic<AndroidJavaObject>("currentActivity")
+            .Call<AndroidJavaObject>("getSystemService", "vibrator");
+
+        if (Application.isEditor)
+        {
+            Handheld.Vibrate();
+        }
+    }
+
+    public static void Vibrate(long milliseconds)
+    {
+        // Vibration is on unless the player has turned it off.
+        if (PreferenceManager.GetBoolPreferce(Pref.VIBRATE, true))
+        {
+            AndroidVibrator.Call("vibrate", milliseconds);
+        }
+    }
+}
