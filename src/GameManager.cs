@@ -6,7 +6,7 @@ public class GameManager : GameObjectSingleton<GameManager>
     public ChapterID SelectedChapterId = ChapterID.CHAPTER_01;
 	public ChapterID NeedOpenChapterId;
     
-    public void MoveToScene(Scene scene, Color color)
+    public void MoveToScene(Scene scene, Color color = default(Color))
     {
         switch(scene)
         {

@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using Dorteria;
+using Lib.TweenAnimation;
 using LitJson;
 using TMPro;
 using UnityEngine;

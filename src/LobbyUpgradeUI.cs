@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Dorteria;
-using DG.Tweening;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -225,7 +225,7 @@ public class Shooter : MonoBehaviour {
         if (isSub) return;
 
         // 드래그 / 클릭만 일단 허용한다
-        if (InGameManager.Instance.GameMode == InGameManager.Type_GameMode.Normal) {
+        if (InGameManager.Instance.GameMode == GameMode.Normal) {
             switch (touchPhase) {
                 case TouchPhase.Canceled:
                 case TouchPhase.Ended: {

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Rendering;
 
 public class ThemeManager : GameObjectSingleton<ThemeManager> {
     public Vector3 cannonSpawnPos = new Vector3(0f, -6f, 0f);

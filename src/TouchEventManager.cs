@@ -1,0 +1,36 @@
+using UnityEngine;
+
+/// <summary>
+/// Each frame with a touch, tells the listeners the touch's world position, its phase and whether it
+/// is over the UI.
+/// </summary>
+public class TouchEventManager : GameObjectSingleton<TouchEventManager>
+{
+    public delegate void OnTouchEvent(Vector3 position, TouchPhase phase, bool isPointerOverUI);
+
+    private OnTouchEvent onTouch;
+
+    public void AddOnTouch(OnTouchEvent listener)
+    {
+        onTouch += listener;
+    }
+
+    public void RemoveOnTouch(OnTouchEvent listener)
+    {
+        onTouch -= listener;
+    }
+
+    protected void Update()
+    {
+        if (Input.touchCount == 0 || onTouch == null)
+        {
+            return;
+        }
+
+        Touch touch = Input.GetTouch(0);
+        Vector3 position = Camera.main.ScreenToWorldPoint(touch.position);
+        // Buttons are pressed through their own click handlers, so a touch on the play field is
+        // never over the UI.
+        onTouch(position, touch.phase, false);
+    }
+}

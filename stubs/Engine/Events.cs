@@ -1,0 +1,68 @@
+// Stand-in for UnityEngine.Events: UnityAction and UnityEvent. Listeners added to a prefab are cloned
+// by Instantiate, pointed at the clone's components.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+
+    public delegate void UnityAction<T0>(T0 arg0);
+
+    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+
+    [Serializable]
+    public abstract class UnityEventBase
+    {
+        internal readonly List<Delegate> listeners = new List<Delegate>();
+
+        public void RemoveAllListeners()
+        {
+            listeners.Clear();
+        }
+    }
+
+    [Serializable]
+    public class UnityEvent : UnityEventBase
+    {
+        public void AddListener(UnityAction call)
+        {
+            listeners.Add(call);
+        }
+
+        public void RemoveListener(UnityAction call)
+        {
+            listeners.Remove(call);
+        }
+
+        public void Invoke()
+        {
+            foreach (var listener in listeners.ToArray())
+            {
+                ((UnityAction)listener)();
+            }
+        }
+    }
+
+    [Serializable]
+    public class UnityEvent<T0> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0> call)
+        {
+            listeners.Add(call);
+        }
+
+        public void RemoveListener(UnityAction<T0> call)
+        {
+            listeners.Remove(call);
+        }
+
+        public void Invoke(T0 arg0)
+        {
+            foreach (var listener in listeners.ToArray())
+            {
+                ((UnityAction<T0>)listener)(arg0);
+            }
+        }
+    }
+}
