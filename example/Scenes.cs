@@ -79,9 +79,11 @@ public static class Scenes
         Set(Obj<LobbyTabUI>("LobbyTabUI"), "panels", List(chapterPanel, upgradePanel, shopPanel));
 
         var chapterUI = Obj<LobbyChapterUI>("LobbyChapterUI", chapterPanel);
+        var timeRewardObj = Obj("timeRewardObj", chapterUI.gameObject, false);
         Set(chapterUI,
             "chapterUIList", ChapterItems(chapterUI.gameObject),
-            "timeRewardObj", Obj("timeRewardObj", chapterUI.gameObject, false),
+            "timeRewardObj", timeRewardObj,
+            "timeRewardValue", Obj<TextMeshProUGUI>("timeRewardValue", timeRewardObj),
             "unlockFxObj", Obj("unlockFxObj", chapterUI.gameObject, false));
         Blanks(chapterUI.gameObject);
         Set(Obj<LobbyGuideUI>("UpgradeGuide", chapterPanel), "guideType", GuideType.Upgrade);
@@ -320,7 +322,19 @@ public static class Scenes
                 break;
 
             case GameOverPopup gameOver:
-                Set(gameOver, "resultObj", Obj("resultObj", root, false), "bonusCoinParent", BonusCoins(root));
+                var retry = Obj("retryObj", root);
+                var result = Obj("resultObj", root, false);
+                var resultBonus = Obj("resultBonusObj", result);
+                Set(gameOver,
+                    "retryObj", retry,
+                    "extraLifeAdObj", Obj("extraLifeAdObj", retry),
+                    "extraLifeUseObj", Obj("extraLifeUseObj", retry),
+                    "extraLifeBuyObj", Obj("extraLifeBuyObj", retry),
+                    "countText", Obj<TextMeshProUGUI>("countText", retry),
+                    "resultObj", result,
+                    "resultBonusObj", resultBonus,
+                    "adBounsCoinText", Obj<TextMeshProUGUI>("adBounsCoinText", resultBonus),
+                    "bonusCoinParent", BonusCoins(result));
                 break;
 
             case GameClearPopup gameClear:
