@@ -605,7 +605,7 @@ public class InGameManager : GameObjectSingleton<InGameManager>
             {
                 var find = selected.Find(a => a.AbilityID == data.AbilityID);
 
-                if (find == null && Random.Range(0, 100) < data.MetaData.rate)
+                if (find == null && selected.Count < 3 && Random.Range(0, 100) < data.MetaData.rate)
                     selected.Add(data);
             }
         }
