@@ -31,7 +31,7 @@ public class NetworkManager : GameObjectSingleton<NetworkManager>
 
     public static long GetGapServerTime(long time)
     {        
-        long localTime = (long)(Now - Jan1st1970).TotalSeconds;
+        long localTime = (long)(Now.ToUniversalTime() - Jan1st1970).TotalSeconds;
         return time - localTime;
     }
     

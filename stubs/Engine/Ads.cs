@@ -1,5 +1,6 @@
 // Stand-in for Google Mobile Ads (GoogleMobileAds.Api): loads succeed at once unless
-// MobileAds.AdsAvailable is false; shown ads log "[ad] ..." and raise their events in order.
+// MobileAds.AdsAvailable is false; shown ads log "[ad] ..." and raise their events in order. A full-screen
+// ad pauses the player while it shows and resumes it after it closes (OnApplicationPause), as on a device.
 using System;
 
 namespace GoogleMobileAds.Api
@@ -92,12 +93,14 @@ namespace GoogleMobileAds.Api
 
         protected void RaiseOpening()
         {
+            UnityEngine.Engine.ApplicationPause(true);
             OnAdOpening?.Invoke(this, EventArgs.Empty);
         }
 
         protected void RaiseClosed()
         {
             OnAdClosed?.Invoke(this, EventArgs.Empty);
+            UnityEngine.Engine.ApplicationPause(false);
         }
     }
 

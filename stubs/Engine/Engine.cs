@@ -548,6 +548,21 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>
+        /// The device pausing or resuming the player (a full-screen ad does both): OnApplicationPause
+        /// goes to every running behaviour.
+        /// </summary>
+        internal static void ApplicationPause(bool paused)
+        {
+            foreach (var b in behaviours.ToArray())
+            {
+                if (b.messages.OnApplicationPause != null && Runs(b))
+                {
+                    Send(b, b.messages.OnApplicationPause, paused);
+                }
+            }
+        }
+
         internal static void LogException(Exception e)
         {
             Console.Out.WriteLine(e.GetType().Name + ": " + e.Message);
@@ -577,6 +592,7 @@ namespace UnityEngine
             internal MethodInfo OnDestroy;
             internal MethodInfo OnTriggerEnter2D;
             internal MethodInfo OnTriggerExit2D;
+            internal MethodInfo OnApplicationPause;
 
             internal static Messages For(Type type)
             {
@@ -596,6 +612,7 @@ namespace UnityEngine
                 m.OnDestroy = Find(type, "OnDestroy", 0);
                 m.OnTriggerEnter2D = Find(type, "OnTriggerEnter2D", 1);
                 m.OnTriggerExit2D = Find(type, "OnTriggerExit2D", 1);
+                m.OnApplicationPause = Find(type, "OnApplicationPause", 1);
                 cache[type] = m;
                 return m;
             }
