@@ -63,6 +63,7 @@ public class StageTests
             var table = MetaDataManager.Instance.AbilityMetas;
             var names = new[] { 1, 2, 3 }.Select(i => game.Text("abilityName" + i)).ToList();
             Assert.Equal(3, names.Distinct().Count());
+            Assert.DoesNotContain("Exception", game.Log.ToString());
             Assert.All(names, name => Assert.Contains(table, a => a.name == name));
 
             game.Do("click StageClearPopup.OnClickSelect2");
