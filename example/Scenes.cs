@@ -257,7 +257,7 @@ public static class Scenes
         var boss = (Boss)obj.AddComponent(type);
 
         var body = Obj<BossBody>("body", obj);
-        Skeleton(body.gameObject, ("idle", 1f), ("damaged", 0.2f), ("generate", 1f, "attack", 0.6f));
+        Skeleton(body.gameObject, ("idle", 1f), ("damaged", 0.2f)).AddAnimation("generate", 1f, ("attack", 0.6f));
         Set(body, "idle", "idle", "damaged", "damaged", "generate", "generate", "attackEvent", "attack");
 
         Set(boss,
@@ -276,21 +276,14 @@ public static class Scenes
         return Blanks(obj);
     }
 
-    private static void Skeleton(GameObject obj, params (string name, float duration)[] animations)
+    private static SkeletonAnimation Skeleton(GameObject obj, params (string name, float duration)[] animations)
     {
         var skeleton = obj.AddComponent<SkeletonAnimation>();
         foreach (var animation in animations)
         {
             skeleton.AddAnimation(animation.name, animation.duration);
         }
-    }
-
-    private static void Skeleton(GameObject obj, (string name, float duration) idle, (string name, float duration) damaged, (string name, float duration, string eventName, float eventTime) generate)
-    {
-        var skeleton = obj.AddComponent<SkeletonAnimation>();
-        skeleton.AddAnimation(idle.name, idle.duration);
-        skeleton.AddAnimation(damaged.name, damaged.duration);
-        skeleton.AddAnimation(generate.name, generate.duration, (generate.eventName, generate.eventTime));
+        return skeleton;
     }
 
     // Popups: a CanvasGroup root with the popup's script and its parts.
