@@ -48,7 +48,8 @@ public class UEPopup : MonoBehaviour
         {
             StartCoroutine(UETool.ScaleTo(transform, transform.localScale, Vector3.zero, duration));
         }
-        StartCoroutine(UETool.AlphaTo(GetComponent<CanvasGroup>(), GetComponent<CanvasGroup>().alpha, 0f, duration, () =>
+        var canvasGroup = GetComponent<CanvasGroup>();
+        StartCoroutine(UETool.AlphaTo(canvasGroup, canvasGroup.alpha, 0f, duration, () =>
         {
             completeHide = true;
             Destroy(gameObject);

@@ -91,10 +91,21 @@ namespace GoogleMobileAds.Api
             }
         }
 
-        protected void RaiseOpening()
+        /// <summary>
+        /// Shows a loaded full-screen ad: logs it, uses the load up and raises opening. False when none
+        /// is loaded.
+        /// </summary>
+        protected bool Open(string log)
         {
+            if (!loaded)
+            {
+                return false;
+            }
+            loaded = false;
+            Console.Out.WriteLine(log);
             UnityEngine.Engine.ApplicationPause(true);
             OnAdOpening?.Invoke(this, EventArgs.Empty);
+            return true;
         }
 
         protected void RaiseClosed()
@@ -133,13 +144,10 @@ namespace GoogleMobileAds.Api
 
         public void Show()
         {
-            if (!loaded)
+            if (!Open("[ad] rewarded video shown"))
             {
                 return;
             }
-            loaded = false;
-            Console.Out.WriteLine("[ad] rewarded video shown");
-            RaiseOpening();
             OnAdStarted?.Invoke(this, EventArgs.Empty);
             OnAdRewarded?.Invoke(this, new Reward { Type = "reward", Amount = 1 });
             RaiseClosed();
@@ -167,13 +175,10 @@ namespace GoogleMobileAds.Api
 
         public void Show()
         {
-            if (!loaded)
+            if (!Open("[ad] interstitial shown"))
             {
                 return;
             }
-            loaded = false;
-            Console.Out.WriteLine("[ad] interstitial shown");
-            RaiseOpening();
             RaiseClosed();
         }
 
