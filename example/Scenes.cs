@@ -4,6 +4,7 @@ using ObjectPool;
 using Spine.Unity;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using static Build;
 
@@ -151,6 +152,7 @@ public static class Scenes
                 Info(PoolObjectType.critical_text, Engine.Asset(() => FloatingText<CriticalText>("CriticalText")))),
             "fxPoolInfo", List(FX(PoolFXObjectType.coin_001, 0.5f)));
         Obj<TouchEventManager>("TouchEventManager");
+        Obj<EventSystem>("EventSystem");
 
         var theme = Obj<ThemeManager>("ThemeManager");
         theme.minPosY = -9f;
@@ -173,7 +175,7 @@ public static class Scenes
 
         var ui = Obj<InGameUI>("InGameUI");
         var guide = Obj("guideObj", ui.gameObject);
-        guide.AddComponent<CanvasGroup>();
+        guide.AddComponent<CanvasGroup>().blocksRaycasts = false;
         guide.AddComponent<STweenAlpha>();
         Set(ui,
             "guideObj", guide,

@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 /// <summary>
 /// Each frame with a touch, tells the listeners the touch's world position, its phase and whether it
@@ -29,8 +30,7 @@ public class TouchEventManager : GameObjectSingleton<TouchEventManager>
 
         Touch touch = Input.GetTouch(0);
         Vector3 position = Camera.main.ScreenToWorldPoint(touch.position);
-        // Buttons are pressed through their own click handlers, so a touch on the play field is
-        // never over the UI.
-        onTouch(position, touch.phase, false);
+        bool isPointerOverUI = EventSystem.current != null && EventSystem.current.IsPointerOverGameObject(touch.fingerId);
+        onTouch(position, touch.phase, isPointerOverUI);
     }
 }

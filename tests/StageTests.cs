@@ -60,6 +60,11 @@ public class StageTests
             Play.ClearStage(game);
             game.Do("wait 0.3");
             Assert.True(game.Shown("abilityParent"));
+            float x = InGameManager.Instance.CurShooter.transform.position.x;
+            game.Do("touch began 0").Do("touch moved 3 1").Do("wait 3");
+            Assert.Equal(x, InGameManager.Instance.CurShooter.transform.position.x);
+            Assert.Empty(Play.Active<Ball>());
+            Assert.IsType<StageClearPopup>(Play.Active<UEPopup>().Single());
             var table = MetaDataManager.Instance.AbilityMetas;
             var names = new[] { 1, 2, 3 }.Select(i => game.Text("abilityName" + i)).ToList();
             Assert.Equal(3, names.Distinct().Count());

@@ -1,6 +1,7 @@
 // Stand-in for Unity's rendering, UI, camera and audio components as plain data holders: Renderer,
 // SpriteRenderer, Sprite, ParticleSystem, Camera, CanvasGroup, Canvas, AudioSource, AudioClip;
-// UnityEngine.UI (Graphic, Text, Image, InputField, ScrollRect) and TextMesh Pro (TMPro).
+// UnityEngine.EventSystems (EventSystem), UnityEngine.UI (Graphic, Text, Image, InputField, ScrollRect)
+// and TextMesh Pro (TMPro).
 using System;
 
 namespace UnityEngine
@@ -148,6 +149,46 @@ namespace UnityEngine
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {
             PlayOneShot(clip);
+        }
+    }
+}
+
+namespace UnityEngine.EventSystems
+{
+    /// <summary>
+    /// Tells whether a touch lands on the UI. There is no layout here: every popup is a full-screen
+    /// CanvasGroup, so a touch is over the UI while an active one blocks raycasts and shows.
+    /// </summary>
+    public sealed class EventSystem : Behaviour
+    {
+        /// <summary>
+        /// The first active, enabled EventSystem of the loaded scenes.
+        /// </summary>
+        public static EventSystem current
+        {
+            get
+            {
+                foreach (EventSystem system in Object.FindObjectsOfType(typeof(EventSystem)))
+                {
+                    if (system.enabled)
+                    {
+                        return system;
+                    }
+                }
+                return null;
+            }
+        }
+
+        public bool IsPointerOverGameObject(int pointerId)
+        {
+            foreach (CanvasGroup group in Object.FindObjectsOfType(typeof(CanvasGroup)))
+            {
+                if (group.enabled && group.blocksRaycasts && group.alpha > 0f)
+                {
+                    return true;
+                }
+            }
+            return false;
         }
     }
 }
