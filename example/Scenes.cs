@@ -30,6 +30,7 @@ public static class Scenes
             int n = chapter;
             Engine.RegisterScene(StringValues.Scene.SCENE_INGAME + "_" + n, () => InGame(n));
         }
+        Engine.RegisterScene("InGameTest", InGameTestScene);
 
         foreach (var popup in Popups)
         {
@@ -183,6 +184,17 @@ public static class Scenes
             "bossWarningObj", Obj("bossWarningObj", ui.gameObject, false),
             "bossFxObj", Obj("bossFxObj", ui.gameObject, false));
         Blanks(ui.gameObject);
+    }
+
+    // InGameTest: the test scene that hands a test chapter and its stages to MetaDataManager.
+    private static void InGameTestScene()
+    {
+        Obj<MetaDataManager>("MetaDataManager");
+        var test = Obj<InGameTest>("InGameTest");
+        test.ChapterMetas = List(new ChapterMeta { id = 9, no = 9, name = "Test Hill", visible = "Y", stage_count = 2 });
+        test.StageMetas = List(
+            new StageMeta { id = 901, chapter = 9, stage = 1, reward = 5, ball_min = 2, ball_max_lv = 2, spawn_min = 3, spawn_max = 4, spawn_time_min = 1f, spawn_time_max = 2f, coin_unit = 2 },
+            new StageMeta { id = 902, chapter = 9, stage = 2, reward = 8, ball_min = 2, ball_max_lv = 3, spawn_min = 3, spawn_max = 4, spawn_time_min = 1f, spawn_time_max = 2f, coin_unit = 2 });
     }
 
     private static void Trigger(string name, string tag, Vector3 position, Vector2 size)

@@ -211,24 +211,16 @@ public class RuleTests
     [Fact]
     public void InGameTestSceneHandsItsChapterAndStageListsToTheMetaDataManager()
     {
-        using (new Game(false))
+        using (var game = new Game().ToLobby())
         {
-            Engine.Reset();
-            var chapters = new List<ChapterMeta> { new ChapterMeta { id = 9, name = "Test Hill" } };
-            var stages = new List<StageMeta> { new StageMeta { id = 901, chapter = 9, stage = 1, reward = 5 } };
-            Engine.RegisterScene("InGameTest", () =>
-            {
-                new GameObject("MetaDataManager").AddComponent<MetaDataManager>();
-                var test = new GameObject("InGameTest").AddComponent<InGameTest>();
-                test.ChapterMetas = chapters;
-                test.StageMetas = stages;
-            });
-            SceneManager.LoadScene("InGameTest");
-            Engine.Step();
+            var kept = MetaDataManager.Instance;
+            game.Do("click SceneManager.LoadScene InGameTest").Do("wait 1");
+            var test = Play.Active<InGameTest>().Single();
 
-            Assert.True(MetaDataManager.Instance.IsDataLoaded);
-            Assert.Same(chapters, MetaDataManager.Instance.ChapterMetas);
-            Assert.Same(stages[0], MetaDataManager.Instance.GetStageMeta(9, 1));
+            Assert.Equal("InGameTest", Engine.SceneName);
+            Assert.Same(kept, MetaDataManager.Instance);
+            Assert.Same(test.ChapterMetas, kept.ChapterMetas);
+            Assert.Same(test.StageMetas[1], kept.GetStageMeta(9, 2));
         }
     }
 
