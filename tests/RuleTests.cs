@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ObjectPool;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 using Random = UnityEngine.Random;
 
