@@ -128,7 +128,7 @@ public class BossBody : MonoBehaviour
         
         while (checkTime < animation.Duration)
         {
-            checkTime += Time.deltaTime * Time.timeScale * skeletonAnimation.timeScale;
+            checkTime += Time.deltaTime * skeletonAnimation.timeScale;
             yield return new WaitForEndOfFrame();
         }
     }

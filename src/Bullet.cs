@@ -64,7 +64,7 @@ public class Bullet : ObjectPool.PoolObject
             transform.position = new Vector3(x, transform.position.y, transform.position.z);
         }
 
-        rigidbody2d.transform.position += Vector3.up * speed * Time.smoothDeltaTime;
+        rigidbody2d.transform.position += Vector3.up * speed * Time.fixedDeltaTime;
 
         // Return to object pool if bullet reach the sky
         if (transform.position.y >= GameObjectSingleton<ThemeManager>.Instance.maxPosY)

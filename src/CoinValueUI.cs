@@ -41,11 +41,11 @@ public class CoinValueUI : MonoBehaviour {
         float acc = 0f;
 
         float t = 0;
-        float startValue = (float)this.lastValue;
+        double startValue = this.lastValue;
 
         while (t < 1f) {
             t = Mathf.Min(1f, acc / duration);
-            double v = Mathf.Lerp(startValue, (float)value, t);
+            double v = startValue + (value - startValue) * t;
             this.valueText.text = Dorteria.Utils.FormatNumber(v);
             this.lastValue = v;
             acc += Time.smoothDeltaTime;

@@ -132,6 +132,7 @@ public class CouponPopup : UEPopup
             }
             else
             {
+                rewardMessages.Add("Something went wrong. please try again.");
                 done = true;
             }
         });

@@ -126,11 +126,19 @@ public class GameClearPopup : UEPopup
             }
         }
 
-        NetworkManager.Instance.SaveGameResult(bonus, InGameManager.Instance.GetHeart, InGameManager.Instance.UseHeart, (state, result) =>
-        {
-        });
+        NetworkManager.Instance.SaveGameResult(bonus, InGameManager.Instance.GetHeart, InGameManager.Instance.UseHeart, OnResultSaved);
 
-        resultSent = true;
+        // A failed save is sent again when the player taps OK, so the bonus and hearts are not lost.
+        void OnResultSaved(NetworkState state, UserData result)
+        {
+            resultSent = state == NetworkState.SUCCESS;
+
+            if (!resultSent)
+            {
+                MessagePopup.ShowPopup("Something went wrong. please try again.", "OK", () =>
+                    NetworkManager.Instance.SaveGameResult(bonus, InGameManager.Instance.GetHeart, InGameManager.Instance.UseHeart, OnResultSaved));
+            }
+        }
     }
 
     void SendResultBonus()

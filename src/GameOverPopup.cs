@@ -82,6 +82,7 @@ public class GameOverPopup : UEPopup
 
         if (GameObjectSingleton<AdmobManager>.Instance.CheckRewardBasedVideo())
         {
+            StopAllCoroutines();
             GameObjectSingleton<AdmobManager>.Instance.PlayReward((success) =>
             {
                 if (success)
@@ -89,7 +90,10 @@ public class GameOverPopup : UEPopup
                     GameObjectSingleton<InGameManager>.Instance.ReadyToContinuePlay();
                     Hide();
                 }
-
+                else
+                {
+                    StartCoroutine(StartRetry());
+                }
             });
         }
         else
@@ -229,11 +233,19 @@ public class GameOverPopup : UEPopup
                 GameObjectSingleton<DataManager>.Instance.UserData.stage = GameObjectSingleton<InGameManager>.Instance.CurStage;
             }
 
-            GameObjectSingleton<NetworkManager>.Instance.SaveGameResult((double)getCoin, GameObjectSingleton<InGameManager>.Instance.GetHeart, GameObjectSingleton<InGameManager>.Instance.UseHeart, (state, result) =>
-            {
-            });
+            GameObjectSingleton<NetworkManager>.Instance.SaveGameResult((double)getCoin, GameObjectSingleton<InGameManager>.Instance.GetHeart, GameObjectSingleton<InGameManager>.Instance.UseHeart, OnResultSaved);
 
-            resultSent = true;
+            // A failed save is sent again when the player taps OK, so the coins and hearts are not lost.
+            void OnResultSaved(NetworkState state, UserData result)
+            {
+                resultSent = state == NetworkState.NETWORK_COMPLETE;
+
+                if (!resultSent)
+                {
+                    MessagePopup.ShowPopup("Something went wrong. please try again.", "OK", () =>
+                        GameObjectSingleton<NetworkManager>.Instance.SaveGameResult((double)getCoin, GameObjectSingleton<InGameManager>.Instance.GetHeart, GameObjectSingleton<InGameManager>.Instance.UseHeart, OnResultSaved));
+                }
+            }
         }
     }
 

@@ -317,7 +317,7 @@ public class InGameManager : GameObjectSingleton<InGameManager>
         {
             var rand = Random.Range(0, 100);
 
-            if (rand <= Mathf.CeilToInt(critialData.MetaData.effect_value * 100f))
+            if (rand < Mathf.CeilToInt(critialData.MetaData.effect_value * 100f))
                 return true;
         }
 
@@ -540,7 +540,7 @@ public class InGameManager : GameObjectSingleton<InGameManager>
         GameObjectSingleton<SoundManager>.Instance.PlaySFX(SoundFX.spawn_coin);
 
         var count = data.maxHp / stageData.coin_unit;
-        var seq = Mathf.CeilToInt(count / MAX_COIN_SPAWN_COUNT_PER_SEC);
+        var seq = Mathf.CeilToInt(count / (float)MAX_COIN_SPAWN_COUNT_PER_SEC);
         var seqCount = 0;
         var halfCoint = stageData.coin_unit / 2;
 
@@ -598,8 +598,9 @@ public class InGameManager : GameObjectSingleton<InGameManager>
         Dorteria.Utils.Shuffle(enableAbilities);
 
         List<AbilityData> selected = new List<AbilityData>();
+        int selectable = enableAbilities.Where(a => a.MetaData.rate > 0).Select(a => a.AbilityID).Distinct().Count();
 
-        while (selected.Count < 3)
+        while (selected.Count < 3 && selected.Count < selectable)
         {
             foreach (var data in enableAbilities)
             {

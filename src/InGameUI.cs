@@ -168,6 +168,10 @@ public class InGameUI : GameObjectSingleton<InGameUI>
         if (curScore < targetScore)
         {
             this.curScore = Mathf.SmoothDamp((float)curScore, (float)targetScore, ref this.scoreVelocity, 0.1f);
+            if (this.curScore >= (float)targetScore)
+            {
+                this.curScore = targetScore;
+            }
             this.scoreText.text = Utils.FormatNumber(this.curScore);
         }
     }

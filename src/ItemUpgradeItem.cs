@@ -177,6 +177,8 @@ public class ItemUpgradeItem : UEListComponent
 
     public void OnClickPowUpAd()
     {
+        if (GameObjectSingleton<LobbyUI>.Instance.IsEventLocked) return;
+
         if (GameObjectSingleton<AdmobManager>.Instance.CheckRewardBasedVideo())
         {
             GameObjectSingleton<AdmobManager>.Instance.PlayReward((bool success) =>

@@ -144,8 +144,6 @@ public class LobbyChapterUI : GameObjectSingleton<LobbyChapterUI>
             }
         }
 
-        GameObjectSingleton<LobbyUI>.Instance.IsEventLocked = false;
-
         yield return new WaitForSeconds(1f);
 
         unlockFxObj.SetActive(true);
@@ -160,5 +158,7 @@ public class LobbyChapterUI : GameObjectSingleton<LobbyChapterUI>
         yield return new WaitForSeconds(2f);
 
         unlockFxObj.SetActive(false);
+
+        GameObjectSingleton<LobbyUI>.Instance.IsEventLocked = false;
     }
 }

@@ -81,7 +81,7 @@ public class ShooterBody : MonoBehaviour {
 
     public IEnumerator Shoot() {
         if (isShooting) {
-            yield return null;
+            yield break;
         }
 
         isShooting = true;
@@ -93,7 +93,7 @@ public class ShooterBody : MonoBehaviour {
 
     public IEnumerator MovingShoot() {
         if (isShooting) {
-            yield return null;
+            yield break;
         }
 
         isShooting = true;
@@ -146,7 +146,7 @@ public class ShooterBody : MonoBehaviour {
 
         float checkTime = 0f;
         while (checkTime < animation.Duration) {
-            checkTime += Time.deltaTime * Time.timeScale * skeletonAnimation.timeScale;
+            checkTime += Time.deltaTime * skeletonAnimation.timeScale;
             yield return new WaitForEndOfFrame();
         }
     }

@@ -62,6 +62,7 @@ public class SplashUI : MonoBehaviour
                             Application.OpenURL("market://details?id=com.example.bouncecandyblast");
                         }, "Close", () =>
                         {
+                            CheckSpecData(data.spec_version);
                         });
                         break;
 

@@ -5,11 +5,13 @@ public class Vibrator : MonoBehaviour
     private static readonly AndroidJavaObject AndroidVibrator = null;
 
     /// <summary>
-    /// Looks up the Android vibrator service once, through the current Unity activity.
+    /// Looks up the Android vibrator service once, through the current Unity activity, on an Android
+    /// player only.
     /// </summary>
     static Vibrator()
     {
-        AndroidVibrator = new AndroidJavaClass("com.unity3d.player.UnityPlayer")
+        if (Application.platform == RuntimePlatform.Android)
+            AndroidVibrator = new AndroidJavaClass("com.unity3d.player.UnityPlayer")
             .GetStatic<AndroidJavaObject>("currentActivity")
             .Call<AndroidJavaObject>("getSystemService", "vibrator");
 
@@ -22,7 +24,7 @@ public class Vibrator : MonoBehaviour
     public static void Vibrate(long milliseconds)
     {
         // Vibration is on unless the player has turned it off.
-        if (PreferenceManager.GetBoolPreferce(Pref.VIBRATE, true))
+        if (AndroidVibrator != null && PreferenceManager.GetBoolPreferce(Pref.VIBRATE, true))
         {
             AndroidVibrator.Call("vibrate", milliseconds);
         }

@@ -93,7 +93,7 @@ public class LobbyTests
         using (var game = new Game().ToLobby())
         {
             ClearChapterAndGoHome(game, ChapterID.CHAPTER_02);
-            game.Do("click LobbyChapterItem.OnClickMoveToSelect");
+            game.Do("wait 5").Do("click LobbyChapterItem.OnClickMoveToSelect");
             Assert.True(game.RunUntil(() => Engine.SceneName == "ChapterSelect" && game.Text("titleText") != null, 2f), game.Screen);
             Assert.Equal("2. Jelly River", game.Text("titleText"));
             Assert.True(game.Shown("selectButton"));

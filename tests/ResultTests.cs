@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Dorteria;
 using UnityEngine;
@@ -55,9 +56,12 @@ public class ResultTests
             game.Do("wait 1");
             Assert.Equal("7", game.Text("countText"));
 
+            game.Do("wait 6.9");
             int mark = Play.Mark(game);
             game.Do("click GameOverPopup.OnClickRetryAd");
             Assert.Equal(1, Play.Lines(game, "[ad] rewarded video shown", mark));
+            game.Do("wait 0.15");
+            Assert.False(game.Shown("resultObj"));
             game.Do("wait 0.5");
             Assert.False(game.Shown("GameOverPopup(Clone)"));
             Assert.Equal("0", game.Text("heartText"));
@@ -118,7 +122,12 @@ public class ResultTests
                 game.Do("wait 0.5");
             }
             game.Do("touch began 0");
+            string serverUrl = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
+            Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:9");
             Assert.True(Play.ChaseBoss(game, () => game.Shown("GameClearPopup(Clone)"), 30f), game.Screen);
+            Assert.True(game.RunUntil(() => game.Text("messageText") == "Something went wrong. please try again.", 1f), game.Screen);
+            Environment.SetEnvironmentVariable("GAME_SERVER_URL", serverUrl);
+            game.Do("click MessagePopup.OnClickButton1");
             double bonus = InGameManager.Instance.UserBonusCoin;
             double adBonus = Mathf.Ceil((float)bonus / 2f);
             Assert.True(bonus > 0);

@@ -16,7 +16,7 @@ public class StageTests
             Assert.Equal("1", game.Text("curStageText"));
             Assert.Equal("2", game.Text("nextStageText"));
             Assert.Equal("0", game.Text("scoreText"));
-            Random.InitState(1);
+            Random.InitState(2);
 
             game.Do("touch began 0");
             var shooter = InGameManager.Instance.CurShooter;
@@ -26,6 +26,10 @@ public class StageTests
             Assert.InRange(shooter.transform.position.x, 2.5f, 3.01f);
             Assert.False(game.Shown("guideObj"));
             Assert.InRange(Play.Lines(game, "[sound] Sounds/cannon_shoot", mark), 9, 11);
+            var bullet = Play.Active<Bullet>().OrderBy(b => b.transform.position.y).First();
+            float y = bullet.transform.position.y;
+            game.Do("wait 0.2");
+            Assert.InRange(bullet.transform.position.y - y, 4.9f, 5.6f);
 
             var seen = new HashSet<Ball>();
             var entries = new List<Vector3>();
@@ -82,6 +86,27 @@ public class StageTests
 
             game.Do("touch began 0");
             Assert.True(game.RunUntil(() => Play.Active<Ball>().Any(), 3f));
+        }
+    }
+
+    [Fact]
+    public void WithFewerThanThreeSelectableAbilitiesTheStageClearOffersThoseThatAre()
+    {
+        using (var game = new Game().ToLobby().ToStage())
+        {
+            foreach (var meta in MetaDataManager.Instance.AbilityMetas.Skip(2))
+            {
+                meta.rate = 0;
+            }
+            Random.InitState(1);
+            game.Do("touch began 0");
+            Play.ClearStage(game);
+            game.Do("wait 0.3");
+            var names = new[] { 1, 2, 3 }.Select(i => game.Text("abilityName" + i)).Where(n => !string.IsNullOrEmpty(n));
+            Assert.Equal(new[] { "Power Up", "Speed Up" }, names.OrderBy(n => n));
+
+            game.Do("click StageClearPopup.OnClickSelect2").Do("wait 0.5");
+            Assert.Equal("2", game.Text("curStageText"));
         }
     }
 

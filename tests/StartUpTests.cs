@@ -29,10 +29,10 @@ public class StartUpTests
     }
 
     [Theory]
-    [InlineData("1", "Need update to new version.", "Update")]
-    [InlineData("2", "New update available.", "Update")]
-    [InlineData("3", "Candy World is under construction.", null)]
-    public void VersionStatusShowsItsMessageAndStaysOnTheSplash(string status, string message, string button)
+    [InlineData("1", "Need update to new version.", "Update", null)]
+    [InlineData("2", "New update available.", "Update", "Close")]
+    [InlineData("3", "Candy World is under construction.", null, null)]
+    public void VersionStatusShowsItsMessageAndStaysOnTheSplash(string status, string message, string button, string close)
     {
         Environment.SetEnvironmentVariable("GAME_VERSION_STATUS", status);
         try
@@ -41,9 +41,15 @@ public class StartUpTests
             {
                 Assert.True(game.RunUntil(() => game.Text("messageText") == message, 5f), game.Screen);
                 Assert.Equal(button, game.Text("button1Text"));
+                Assert.Equal(close, game.Text("button2Text"));
                 game.Do("wait 2");
                 Assert.Equal("Splash", Engine.SceneName);
-                if (button != null)
+                if (close != null)
+                {
+                    game.Do("click MessagePopup.OnClickButton2");
+                    game.ToLobby();
+                }
+                else if (button != null)
                 {
                     game.Do("click MessagePopup.OnClickButton1");
                     Assert.Contains("[url] market://details?id=com.example.bouncecandyblast", game.Log.ToString());
