@@ -159,6 +159,10 @@ public class GameClearPopup : UEPopup
                 //증가되는 효과 보여 주기
                 StartCoroutine(ShowBounsCoinGet());
             }
+            else
+            {
+                MessagePopup.ShowPopup("Something went wrong. please try again.", "OK", SendResultBonus);
+            }
         });
     }
 

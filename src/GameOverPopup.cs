@@ -266,6 +266,10 @@ public class GameOverPopup : UEPopup
                     resultBonusObj.SetActive(false);
                     StartCoroutine(ShowBounsCoinGet());
                 }
+                else
+                {
+                    MessagePopup.ShowPopup("Something went wrong. please try again.", "OK", SendResultBonus);
+                }
             });
         }
     }
