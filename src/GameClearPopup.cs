@@ -126,18 +126,20 @@ public class GameClearPopup : UEPopup
             }
         }
 
-        NetworkManager.Instance.SaveGameResult(bonus, InGameManager.Instance.GetHeart, InGameManager.Instance.UseHeart, OnResultSaved);
+        Save();
 
         // A failed save is sent again when the player taps OK, so the bonus and hearts are not lost.
-        void OnResultSaved(NetworkState state, UserData result)
+        void Save()
         {
-            resultSent = state == NetworkState.SUCCESS;
-
-            if (!resultSent)
+            NetworkManager.Instance.SaveGameResult(bonus, InGameManager.Instance.GetHeart, InGameManager.Instance.UseHeart, (state, result) =>
             {
-                MessagePopup.ShowPopup("Something went wrong. please try again.", "OK", () =>
-                    NetworkManager.Instance.SaveGameResult(bonus, InGameManager.Instance.GetHeart, InGameManager.Instance.UseHeart, OnResultSaved));
-            }
+                resultSent = state == NetworkState.SUCCESS;
+
+                if (!resultSent)
+                {
+                    MessagePopup.ShowPopup("Something went wrong. please try again.", "OK", Save);
+                }
+            });
         }
     }
 

@@ -233,18 +233,20 @@ public class GameOverPopup : UEPopup
                 GameObjectSingleton<DataManager>.Instance.UserData.stage = GameObjectSingleton<InGameManager>.Instance.CurStage;
             }
 
-            GameObjectSingleton<NetworkManager>.Instance.SaveGameResult((double)getCoin, GameObjectSingleton<InGameManager>.Instance.GetHeart, GameObjectSingleton<InGameManager>.Instance.UseHeart, OnResultSaved);
+            Save();
 
             // A failed save is sent again when the player taps OK, so the coins and hearts are not lost.
-            void OnResultSaved(NetworkState state, UserData result)
+            void Save()
             {
-                resultSent = state == NetworkState.NETWORK_COMPLETE;
-
-                if (!resultSent)
+                GameObjectSingleton<NetworkManager>.Instance.SaveGameResult((double)getCoin, GameObjectSingleton<InGameManager>.Instance.GetHeart, GameObjectSingleton<InGameManager>.Instance.UseHeart, (state, result) =>
                 {
-                    MessagePopup.ShowPopup("Something went wrong. please try again.", "OK", () =>
-                        GameObjectSingleton<NetworkManager>.Instance.SaveGameResult((double)getCoin, GameObjectSingleton<InGameManager>.Instance.GetHeart, GameObjectSingleton<InGameManager>.Instance.UseHeart, OnResultSaved));
-                }
+                    resultSent = state == NetworkState.NETWORK_COMPLETE;
+
+                    if (!resultSent)
+                    {
+                        MessagePopup.ShowPopup("Something went wrong. please try again.", "OK", Save);
+                    }
+                });
             }
         }
     }
