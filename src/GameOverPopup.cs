@@ -128,7 +128,7 @@ public class GameOverPopup : UEPopup
                 {
                     GameObjectSingleton<NetworkManager>.Instance.PaymentCash(shopData.product_id, orderId, (state, payment) =>
                     {
-                        if (state == NetworkState.NETWORK_COMPLETE)
+                        if (state == NetworkState.SUCCESS)
                         {
                             GameObjectSingleton<InGameUI>.Instance.UpdateHeartText();
                             StartCoroutine(StartRetry());
@@ -240,7 +240,7 @@ public class GameOverPopup : UEPopup
             {
                 GameObjectSingleton<NetworkManager>.Instance.SaveGameResult((double)getCoin, GameObjectSingleton<InGameManager>.Instance.GetHeart, GameObjectSingleton<InGameManager>.Instance.UseHeart, (state, result) =>
                 {
-                    resultSent = state == NetworkState.NETWORK_COMPLETE;
+                    resultSent = state == NetworkState.SUCCESS;
 
                     if (!resultSent)
                     {
@@ -263,7 +263,7 @@ public class GameOverPopup : UEPopup
             GameObjectSingleton<NetworkManager>.Instance.SaveGameResult((double)getCoin, 0, 0, (state, result) =>
             {
                 LoadingPop.HidePopup();
-                if (state == NetworkState.NETWORK_COMPLETE)
+                if (state == NetworkState.SUCCESS)
                 {
                     resultBonusObj.SetActive(false);
                     StartCoroutine(ShowBounsCoinGet());

@@ -59,7 +59,7 @@ public class ItemUpgradeItem : UEListComponent
         GameObjectSingleton<NetworkManager>.Instance.UpgradeItemDps(this.itemData.item_id, (NetworkState state, ItemData result) =>
         {
             LoadingPop.HidePopup();
-            if (state == NetworkState.NS_Success)
+            if (state == NetworkState.SUCCESS)
             {
                 upgradeFx.Play();
                 GameObjectSingleton<DataManager>.Instance.UpdateItemInfo(result);
@@ -87,7 +87,7 @@ public class ItemUpgradeItem : UEListComponent
         GameObjectSingleton<NetworkManager>.Instance.UpgradeItemPow(this.itemData.item_id, (NetworkState state, ItemData result) =>
         {
             LoadingPop.HidePopup();
-            if (state == NetworkState.NS_Success)
+            if (state == NetworkState.SUCCESS)
             {
                 upgradeFx.Play();
                 GameObjectSingleton<DataManager>.Instance.UpdateItemInfo(result);
@@ -115,7 +115,7 @@ public class ItemUpgradeItem : UEListComponent
         GameObjectSingleton<NetworkManager>.Instance.BuyItem(this.itemData.item_id, (NetworkState state, ItemData result) =>
         {
             LoadingPop.HidePopup();
-            if (state == NetworkState.NS_Success)
+            if (state == NetworkState.SUCCESS)
             {
                 upgradeFx.Play();
                 GameObjectSingleton<DataManager>.Instance.UpdateItemInfo(result);
@@ -155,7 +155,7 @@ public class ItemUpgradeItem : UEListComponent
                     GameObjectSingleton<NetworkManager>.Instance.UpgradeItemDps(this.itemData.item_id, (NetworkState state, ItemData result) =>
                     {
                         LoadingPop.HidePopup();
-                        if (state == NetworkState.NS_Success)
+                        if (state == NetworkState.SUCCESS)
                         {
                             upgradeFx.Play();
                             GameObjectSingleton<DataManager>.Instance.UpdateItemInfo(result);
@@ -189,7 +189,7 @@ public class ItemUpgradeItem : UEListComponent
                     GameObjectSingleton<NetworkManager>.Instance.UpgradeItemPow(this.itemData.item_id, (NetworkState state, ItemData result) =>
                     {
                         LoadingPop.HidePopup();
-                        if (state == NetworkState.NS_Success)
+                        if (state == NetworkState.SUCCESS)
                         {
                             upgradeFx.Play();
                             GameObjectSingleton<DataManager>.Instance.UpdateItemInfo(result);

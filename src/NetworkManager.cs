@@ -63,7 +63,7 @@ public class NetworkManager : GameObjectSingleton<NetworkManager>
             if(success)
             {
                 versionInfo = JsonMapper.ToObject<VersionInfo>(result);
-                onResult.Invoke(NetworkState.NORMAL, versionInfo);
+                onResult.Invoke(NetworkState.SUCCESS, versionInfo);
             }
             else
             {
@@ -80,7 +80,7 @@ public class NetworkManager : GameObjectSingleton<NetworkManager>
             {
                 SpecData specData = JsonMapper.ToObject<SpecData>(result);
                 MetaDataManager.Instance.SetData(specData);
-                onResult.Invoke(NetworkState.NORMAL, result);
+                onResult.Invoke(NetworkState.SUCCESS, result);
             }
             else
             {
@@ -102,7 +102,7 @@ public class NetworkManager : GameObjectSingleton<NetworkManager>
             {
                 loginData = JsonMapper.ToObject<LoginResponse>(result);
                 SetServerTime(loginData.serverTime);
-                onResult.Invoke(NetworkState.NORMAL, loginData);            
+                onResult.Invoke(NetworkState.SUCCESS, loginData);            
             }
             else
             {
@@ -119,7 +119,7 @@ public class NetworkManager : GameObjectSingleton<NetworkManager>
             if(success)
             {
                 configData = JsonMapper.ToObject<ConfigResponse>(result);
-                onResult.Invoke(NetworkState.NORMAL, configData);
+                onResult.Invoke(NetworkState.SUCCESS, configData);
             }
             else
             {
@@ -145,7 +145,7 @@ public class NetworkManager : GameObjectSingleton<NetworkManager>
             if(success)
             {
                 UserInfoResponse response = JsonMapper.ToObject<UserInfoResponse>(result);
-                onResult.Invoke(NetworkState.NORMAL, response);
+                onResult.Invoke(NetworkState.SUCCESS, response);
             }
             else
             {
@@ -167,7 +167,7 @@ public class NetworkManager : GameObjectSingleton<NetworkManager>
             {
                 ItemResponse response = JsonMapper.ToObject<ItemResponse>(result);
                 CheckUpdate(response);
-                onResult.Invoke(NetworkState.NORMAL, response.updatedItem);
+                onResult.Invoke(NetworkState.SUCCESS, response.updatedItem);
             }
             else
             {
@@ -189,7 +189,7 @@ public class NetworkManager : GameObjectSingleton<NetworkManager>
             {
                 ItemResponse response = JsonMapper.ToObject<ItemResponse>(result);
                 CheckUpdate(response);
-                onResult.Invoke(NetworkState.NORMAL, response.updatedItem);
+                onResult.Invoke(NetworkState.SUCCESS, response.updatedItem);
             }
             else
             {
@@ -211,7 +211,7 @@ public class NetworkManager : GameObjectSingleton<NetworkManager>
             {
                 ItemResponse response = JsonMapper.ToObject<ItemResponse>(result);
                 CheckUpdate(response);
-                onResult.Invoke(NetworkState.NORMAL, response.updatedItem);
+                onResult.Invoke(NetworkState.SUCCESS, response.updatedItem);
             }
             else
             {
@@ -232,7 +232,7 @@ public class NetworkManager : GameObjectSingleton<NetworkManager>
             {
                 ResponseBase response = JsonMapper.ToObject<ResponseBase>(result);
                 CheckUpdate(response);
-                onResult.Invoke(NetworkState.NORMAL, response.user);
+                onResult.Invoke(NetworkState.SUCCESS, response.user);
             }
             else
             {
@@ -253,7 +253,7 @@ public class NetworkManager : GameObjectSingleton<NetworkManager>
             {
                 ResponseBase response = JsonMapper.ToObject<ResponseBase>(result);
                 CheckUpdate(response);
-                onResult.Invoke(NetworkState.NORMAL, response.user);
+                onResult.Invoke(NetworkState.SUCCESS, response.user);
             }
             else
             {
@@ -278,7 +278,7 @@ public class NetworkManager : GameObjectSingleton<NetworkManager>
             {
                 ResponseBase response = JsonMapper.ToObject<ResponseBase>(result);
                 CheckUpdate(response);
-                onResult.Invoke(NetworkState.NORMAL, response.user);
+                onResult.Invoke(NetworkState.SUCCESS, response.user);
             }
             else
             {
@@ -300,7 +300,7 @@ public class NetworkManager : GameObjectSingleton<NetworkManager>
                 OfflineRewardResponse response = JsonMapper.ToObject<OfflineRewardResponse>(result);
                 DataManager.Instance.UserInfo.offlineRewardCoin = 0;
                 CheckUpdate(response);
-                onResult.Invoke(NetworkState.NORMAL, response.offlineRewardCoin);
+                onResult.Invoke(NetworkState.SUCCESS, response.offlineRewardCoin);
             }
             else
             {
@@ -321,7 +321,7 @@ public class NetworkManager : GameObjectSingleton<NetworkManager>
             {
                 ResponseBase response = JsonMapper.ToObject<ResponseBase>(result);
                 CheckUpdate(response);
-                onResult.Invoke(NetworkState.NORMAL,response.user);
+                onResult.Invoke(NetworkState.SUCCESS,response.user);
             }
             else
             {
@@ -347,7 +347,7 @@ public class NetworkManager : GameObjectSingleton<NetworkManager>
                 DataManager.Instance.UserInfo.vip = response.vip;
                 DataManager.Instance.UserInfo.noAds = response.noAds;                
                 CheckUpdate(response);
-                onResult.Invoke(NetworkState.NORMAL, response);
+                onResult.Invoke(NetworkState.SUCCESS, response);
             }
             else
             {
@@ -373,7 +373,7 @@ public class NetworkManager : GameObjectSingleton<NetworkManager>
                 DataManager.Instance.UserInfo.vip = response.vip;
                 DataManager.Instance.UserInfo.noAds = response.noAds;       
                 CheckUpdate(response);
-                onResult.Invoke(NetworkState.NORMAL, response);                
+                onResult.Invoke(NetworkState.SUCCESS, response);                
             }
             else
             {
@@ -394,7 +394,7 @@ public class NetworkManager : GameObjectSingleton<NetworkManager>
             {
                 ResponseBase response = JsonMapper.ToObject<ResponseBase>(result);
                 CheckUpdate(response);
-                onResult.Invoke(NetworkState.NORMAL, response.user);
+                onResult.Invoke(NetworkState.SUCCESS, response.user);
             }
             else
             {
@@ -418,7 +418,7 @@ public class NetworkManager : GameObjectSingleton<NetworkManager>
 
             if(success)
             {
-                onResult.Invoke(NetworkState.NORMAL, response);
+                onResult.Invoke(NetworkState.SUCCESS, response);
             }
             else
             {
@@ -440,7 +440,7 @@ public class NetworkManager : GameObjectSingleton<NetworkManager>
             {
                 ResponseBase response = JsonMapper.ToObject<ResponseBase>(result);
                 CheckUpdate(response);
-                onResult.Invoke(NetworkState.NORMAL, response.user);
+                onResult.Invoke(NetworkState.SUCCESS, response.user);
             }
             else
             {

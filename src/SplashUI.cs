@@ -39,7 +39,7 @@ public class SplashUI : MonoBehaviour
     {
         GameObjectSingleton<NetworkManager>.Instance.CheckVersion((result, data) =>
         {
-            if (result == NetworkState.NETWORK_COMPLETE)
+            if (result == NetworkState.SUCCESS)
             {
                 StartCoroutine(WaitGage(30));
                 versionText.text = GameObjectSingleton<NetworkManager>.Instance.GetServerName() + " " + Application.version + " " + data.spec_version;
@@ -91,7 +91,7 @@ public class SplashUI : MonoBehaviour
         {
             GameObjectSingleton<NetworkManager>.Instance.GetSpecData(specVersion, (result, data) =>
             {
-                if (result == NetworkState.NETWORK_COMPLETE)
+                if (result == NetworkState.SUCCESS)
                 {
                     PlayerPrefs.SetInt(StringValues.Preference.PREF_SPEC_VERSION, specVersion);
                     PlayerPrefs.SetString(StringValues.Preference.PREF_SPEC_DATA, data);
@@ -120,7 +120,7 @@ public class SplashUI : MonoBehaviour
     {
         GameObjectSingleton<NetworkManager>.Instance.GetConfig(null, (result, data) =>
         {
-            if (result == NetworkState.NETWORK_COMPLETE)
+            if (result == NetworkState.SUCCESS)
             {
                 GameObjectSingleton<DataManager>.Instance.SetConfig(data.config);
                 StartCoroutine(WaitGage(60));
@@ -152,7 +152,7 @@ public class SplashUI : MonoBehaviour
         var deviceId = Application.isEditor?  authId + SystemInfo.deviceUniqueIdentifier: SystemInfo.deviceUniqueIdentifier;
         GameObjectSingleton<NetworkManager>.Instance.Login(authId, platform, deviceId, (state, result) =>
         {
-            if (state == NetworkState.NETWORK_COMPLETE)
+            if (state == NetworkState.SUCCESS)
             {
                 StartCoroutine(WaitGage(80));
                 PlayerPrefs.SetString(StringValues.Preference.USER_ID, result.uid.ToString());
@@ -172,7 +172,7 @@ public class SplashUI : MonoBehaviour
     {
         GameObjectSingleton<NetworkManager>.Instance.GetUserInfo((state, result) =>
         {
-            if (state == NetworkState.NETWORK_COMPLETE)
+            if (state == NetworkState.SUCCESS)
             {
                 GameObjectSingleton<DataManager>.Instance.InitUserInfo(result);
 

@@ -13,7 +13,7 @@ public class NetworkTests
     private static (NetworkState state, T result) Call<T>(Game game, Action<UnityEngine.Events.UnityAction<NetworkState, T>> call)
     {
         bool done = false;
-        var answer = (state: NetworkState.NORMAL, result: default(T));
+        var answer = (state: NetworkState.SUCCESS, result: default(T));
         call((state, result) => { answer = (state, result); done = true; });
         Assert.True(game.RunUntil(() => done, 2f), "no answer");
         return answer;
