@@ -58,7 +58,7 @@ public class Boss : PoolObject
         rigidbody2d.velocity = Vector2.zero;
         rigidbody2d.angularVelocity = 0f;
         
-        GameObjectSingleton<InGameUI>.Instance.ShowBossIntro();
+        InGameUI.Instance.ShowBossIntro();
         
         float acc = 0f;
 
@@ -69,8 +69,8 @@ public class Boss : PoolObject
             yield return new WaitForEndOfFrame();
         }
 
-        GameObjectSingleton<InGameUI>.Instance.HideBossIntro();
-        GameObjectSingleton<InGameUI>.Instance.UpdateProgress();
+        InGameUI.Instance.HideBossIntro();
+        InGameUI.Instance.UpdateProgress();
         StartCoroutine(StartPattern());
         Move();
     }
@@ -94,7 +94,7 @@ public class Boss : PoolObject
         Shake();
         ShowFX();
         
-        GameObjectSingleton<InGameUI>.Instance.UpdateProgress();
+        InGameUI.Instance.UpdateProgress();
     }
 
     protected void Update()
@@ -145,25 +145,25 @@ public class Boss : PoolObject
             }
             else
             {
-                if (GameObjectSingleton<InGameManager>.Instance.CurShooter.IsInvincible)
+                if (InGameManager.Instance.CurShooter.IsInvincible)
                 {
                     return;
                 }
             
-                GameObjectSingleton<InGameManager>.Instance.GameOver();
+                InGameManager.Instance.GameOver();
             }
         }
         
         if (other.tag.Equals("bottom", StringComparison.Ordinal))
         {
             rigidbody2d.velocity = new Vector2(rigidbody2d.velocity.x, 12f);
-            GameObjectSingleton<InGameCamera>.Instance.Shake(InGameCamera.ShakePower.HARD);
+            InGameCamera.Instance.Shake(InGameCamera.ShakePower.HARD);
             
-            EasyObjectPool.instance.GetObjectFromPool(GameObjectSingleton<ThemeManager>.Instance.groundFxInfo.poolType, (Vector2)new Vector2(transform.position.x, other.bounds.max.y), Quaternion.Euler(Vector3.zero));
+            EasyObjectPool.instance.GetObjectFromPool(ThemeManager.Instance.groundFxInfo.poolType, (Vector2)new Vector2(transform.position.x, other.bounds.max.y), Quaternion.Euler(Vector3.zero));
             
             Vibrator.Vibrate(40);
             
-            GameObjectSingleton<SoundManager>.Instance.PlaySFX(SoundFX.impact_bottom);
+            SoundManager.Instance.PlaySFX(SoundFX.impact_bottom);
         }
 
         if (other.tag.Equals("wall", StringComparison.Ordinal))
@@ -182,7 +182,7 @@ public class Boss : PoolObject
     protected virtual void Finish()
     {
         finished = true;
-        GameObjectSingleton<InGameManager>.Instance.StageClear();
+        InGameManager.Instance.StageClear();
         UnityEngine.Object.Destroy(this.gameObject);
     }
 
@@ -206,9 +206,9 @@ public class Boss : PoolObject
         while (true)
         {
             yield return new WaitForSeconds(UnityEngine.Random.Range(this.stageData.spawn_time_min, this.stageData.spawn_time_max));
-            yield return new WaitUntil(() => GameObjectSingleton<InGameManager>.Instance.IsPlaying);
+            yield return new WaitUntil(() => InGameManager.Instance.IsPlaying);
             
-            if (GameObjectSingleton<InGameManager>.Instance.CurEnemyCount < data.Meta.ball_spawn_cnt)
+            if (InGameManager.Instance.CurEnemyCount < data.Meta.ball_spawn_cnt)
             {
                 StartCoroutine(body.Spawn(() =>
                 {
@@ -221,7 +221,7 @@ public class Boss : PoolObject
                     enemyData.maxHp = maxBallHp;
                     enemyData.curHp = maxBallHp;
 
-                    GameObjectSingleton<InGameManager>.Instance.SpawnEnemy(enemyData, this.transform.position + enemySpawnPos, this.transform.position.x > 0 ? Direction.RIGHT : Direction.LEFT);
+                    InGameManager.Instance.SpawnEnemy(enemyData, this.transform.position + enemySpawnPos, this.transform.position.x > 0 ? Direction.RIGHT : Direction.LEFT);
                 }));
             }
         }

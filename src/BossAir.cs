@@ -56,6 +56,6 @@ public class BossAir : Boss
             return -1.8f;
         }
 
-        return GameObjectSingleton<ThemeManager>.Instance.minPosY;
+        return ThemeManager.Instance.minPosY;
     }
 }

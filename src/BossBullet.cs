@@ -23,7 +23,7 @@ public class BossBullet : ObjectPool.PoolObject
             return;
         }
 
-        if (this.transform.position.y >= GameObjectSingleton<ThemeManager>.Instance.maxPosY)
+        if (this.transform.position.y >= ThemeManager.Instance.maxPosY)
         {
             ObjectPool.EasyObjectPool.instance.ReturnObjectToPool(gameObject);
         }
@@ -36,12 +36,12 @@ public class BossBullet : ObjectPool.PoolObject
 
         if (other.tag.Equals("cannon", System.StringComparison.Ordinal))
         {
-            if (GameObjectSingleton<InGameManager>.Instance.CurShooter.IsInvincible)
+            if (InGameManager.Instance.CurShooter.IsInvincible)
             {
                 return;
             }
             
-            GameObjectSingleton<InGameManager>.Instance.GameOver();
+            InGameManager.Instance.GameOver();
 
             ObjectPool.EasyObjectPool.instance.ReturnObjectToPool(this.gameObject);
         }

@@ -27,12 +27,12 @@ public class BossTwin : Boss
 
         if (canSpawnTween && CurHp / MaxHp < 0.3f)
         {
-            var twinBossObj = Instantiate(GameObjectSingleton<ThemeManager>.Instance.bossPrefab);
+            var twinBossObj = Instantiate(ThemeManager.Instance.bossPrefab);
             var twinBossComponent = twinBossObj.GetComponent<BossTwin>();
             twinBossComponent.SetData(data, stageData);
             twinBossComponent.Index = Index + 1;
 
-            GameObjectSingleton<InGameManager>.Instance.Bosses.Add(twinBossComponent);
+            InGameManager.Instance.Bosses.Add(twinBossComponent);
 
             rigidbody2d.velocity = new Vector3(-2, 2, 0);
             canSpawnTween = false;
@@ -70,12 +70,12 @@ public class BossTwin : Boss
 
         if (other.tag.Equals("cannon"))
         {
-            if (GameObjectSingleton<InGameManager>.Instance.CurShooter.IsInvincible)
+            if (InGameManager.Instance.CurShooter.IsInvincible)
             {
                 return;
             }
 
-            GameObjectSingleton<InGameManager>.Instance.GameOver();
+            InGameManager.Instance.GameOver();
         }
 
         if (other.tag.Equals("bottom"))
@@ -83,15 +83,15 @@ public class BossTwin : Boss
             rigidbody2d.velocity = new Vector2(rigidbody2d.velocity.x, 12);
             rigidbody2d.gravityScale = GetGravityScale(Random.Range(1, 5));
 
-            GameObjectSingleton<InGameCamera>.Instance.Shake(InGameCamera.ShakePower.HARD);
+            InGameCamera.Instance.Shake(InGameCamera.ShakePower.HARD);
             ObjectPool.EasyObjectPool.instance.GetObjectFromPool(
-                                                                 GameObjectSingleton<ThemeManager>.Instance.groundFxInfo.poolType,
+                                                                 ThemeManager.Instance.groundFxInfo.poolType,
                                                                  new Vector2(transform.position.x, other.bounds.max.y),
                                                                  Quaternion.Euler(Vector3.zero)
                                                                 );
 
             Vibrator.Vibrate(50);
-            GameObjectSingleton<SoundManager>.Instance.PlaySFX(SoundFX.impact_bottom);
+            SoundManager.Instance.PlaySFX(SoundFX.impact_bottom);
         }
 
         if (other.tag.Equals("wall"))
@@ -103,11 +103,11 @@ public class BossTwin : Boss
     protected override void Finish()
     {
         finished = true;
-        GameObjectSingleton<InGameManager>.Instance.Bosses.RemoveAll(boss => boss.Index == Index);
+        InGameManager.Instance.Bosses.RemoveAll(boss => boss.Index == Index);
 
-        if (GameObjectSingleton<InGameManager>.Instance.Bosses.Count == 0)
+        if (InGameManager.Instance.Bosses.Count == 0)
         {
-            GameObjectSingleton<InGameManager>.Instance.StageClear();
+            InGameManager.Instance.StageClear();
         }
 
         Destroy(gameObject);

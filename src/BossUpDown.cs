@@ -36,17 +36,17 @@ public class BossUpDown : Boss
 
         if (other.tag.Equals("cannon"))
         {
-            if (GameObjectSingleton<InGameManager>.Instance.CurShooter.IsInvincible)
+            if (InGameManager.Instance.CurShooter.IsInvincible)
             {
                 return;
             }
 
-            GameObjectSingleton<InGameManager>.Instance.GameOver();
+            InGameManager.Instance.GameOver();
         }
 
         if (other.tag.Equals("bottom"))
         {
-            GameObjectSingleton<InGameCamera>.Instance.Shake(InGameCamera.ShakePower.HARD);
+            InGameCamera.Instance.Shake(InGameCamera.ShakePower.HARD);
             if (direction == Direction.BOTTOM)
             {
                 rigidbody2d.velocity = new Vector2(0, 15f);
@@ -54,13 +54,13 @@ public class BossUpDown : Boss
             }
 
             ObjectPool.EasyObjectPool.instance.GetObjectFromPool(
-                                                                 GameObjectSingleton<ThemeManager>.Instance.groundFxInfo.poolType,
+                                                                 ThemeManager.Instance.groundFxInfo.poolType,
                                                                  new Vector2(transform.position.x, other.bounds.max.y),
                                                                  Quaternion.Euler(Vector3.zero)
                                                                 );
 
             Vibrator.Vibrate(50);
-            GameObjectSingleton<SoundManager>.Instance.PlaySFX(SoundFX.impact_bottom);
+            SoundManager.Instance.PlaySFX(SoundFX.impact_bottom);
         }
 
         if (other.tag.Equals("wall"))

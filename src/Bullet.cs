@@ -67,7 +67,7 @@ public class Bullet : ObjectPool.PoolObject
         rigidbody2d.transform.position += Vector3.up * speed * Time.fixedDeltaTime;
 
         // Return to object pool if bullet reach the sky
-        if (transform.position.y >= GameObjectSingleton<ThemeManager>.Instance.maxPosY)
+        if (transform.position.y >= ThemeManager.Instance.maxPosY)
         {
             ObjectPool.EasyObjectPool.instance.ReturnObjectToPool(gameObject);
         }
@@ -83,9 +83,9 @@ public class Bullet : ObjectPool.PoolObject
         if (other.tag.Equals("enemy"))
         {
             other.gameObject.GetComponent<Ball>()
-                 .Hit(power, GameObjectSingleton<InGameManager>.Instance.IsCritical());
+                 .Hit(power, InGameManager.Instance.IsCritical());
 
-            if (pierceCount < GameObjectSingleton<InGameManager>.Instance.PierceCount)
+            if (pierceCount < InGameManager.Instance.PierceCount)
             {
                 pierceCount++;
             }
@@ -101,7 +101,7 @@ public class Bullet : ObjectPool.PoolObject
         {
             other.gameObject.GetComponent<Boss>().Hit(power);
 
-            if (pierceCount < GameObjectSingleton<InGameManager>.Instance.PierceCount)
+            if (pierceCount < InGameManager.Instance.PierceCount)
             {
                 pierceCount++;
             }

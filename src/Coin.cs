@@ -74,7 +74,7 @@ public class Coin : ObjectPool.PoolObject
     protected void FixedUpdate()
     {
         // 마그네틱 기능
-        if (GameObjectSingleton<InGameManager>.Instance.IsMagnetic)
+        if (InGameManager.Instance.IsMagnetic)
         {
             if (magneticDelay > 0)
             {
@@ -87,7 +87,7 @@ public class Coin : ObjectPool.PoolObject
             rigidbody2d.gravityScale = 0;
             var ease = Mathf.Min(1f, acc / duration);
 
-            transform.position = Vector3.Lerp(transform.position, GameObjectSingleton<InGameManager>.Instance.CurShooter.transform.position, ease);
+            transform.position = Vector3.Lerp(transform.position, InGameManager.Instance.CurShooter.transform.position, ease);
             acc += Time.fixedDeltaTime;
         }
     }
@@ -101,7 +101,7 @@ public class Coin : ObjectPool.PoolObject
 
         if (other.tag.Equals("bottom"))
         {
-            if (GameObjectSingleton<InGameManager>.Instance.IsMagnetic)
+            if (InGameManager.Instance.IsMagnetic)
             {
                 return;
             }
@@ -124,11 +124,11 @@ public class Coin : ObjectPool.PoolObject
 
         if (other.tag.Equals("cannon"))
         {
-            var addCoin = GameObjectSingleton<InGameManager>.Instance.GetInGameCoinUp(data);
+            var addCoin = InGameManager.Instance.GetInGameCoinUp(data);
 
             ObjectPool.EasyObjectPool.instance.ReturnObjectToPool(gameObject);
-            GameObjectSingleton<SoundManager>.Instance.PlaySFX(SoundFX.get_coin);
-            GameObjectSingleton<InGameManager>.Instance.AcquireCoin(addCoin);
+            SoundManager.Instance.PlaySFX(SoundFX.get_coin);
+            InGameManager.Instance.AcquireCoin(addCoin);
             ObjectPool.EasyObjectPool.instance.GetObjectFromPool(PoolFXObjectType.coin_001, transform.position, Quaternion.Euler(Vector3.zero));
             ObjectPool.EasyObjectPool.instance.GetObjectFromPool(PoolObjectType.coin_text, transform.position, Quaternion.Euler(Vector3.zero))
                       .GetComponent<CoinText>()

@@ -23,13 +23,13 @@ public class AbilityData
   public AbilityData(AbilityData data)
   {
     this.id = data.id;
-    this.metaData = GameObjectSingleton<MetaDataManager>.Instance.GetAbilityMeta((int)this.id);
+    this.metaData = MetaDataManager.Instance.GetAbilityMeta((int)this.id);
   }
 
   public AbilityData(AbilityID id)
   {
     this.id = id;
-    this.metaData = GameObjectSingleton<MetaDataManager>.Instance.GetAbilityMeta((int)this.id);
+    this.metaData = MetaDataManager.Instance.GetAbilityMeta((int)this.id);
   }
 
   private float triggerAccTime = 0f;
@@ -78,7 +78,7 @@ public class ChapterData
   {
     this.id = id;
     this.best = best;
-    this.metaData = GameObjectSingleton<MetaDataManager>.Instance.GetChapterMeta((int)this.id);
+    this.metaData = MetaDataManager.Instance.GetChapterMeta((int)this.id);
   }
 
   public void SetBest(int best)
@@ -157,14 +157,14 @@ public class DataManager : GameObjectSingleton<DataManager>
   /// </summary>
   protected IEnumerator Start()
   {
-    yield return new WaitUntil(() => GameObjectSingleton<MetaDataManager>.Instance != null && GameObjectSingleton<MetaDataManager>.Instance.IsDataLoaded);
+    yield return new WaitUntil(() => MetaDataManager.Instance != null && MetaDataManager.Instance.IsDataLoaded);
     curItem = (ItemID)PlayerPrefs.GetInt(StringValues.Preference.USER_ITEM, (int)ItemID.item_01);
     isDataLoaded = true;
   }
 
   public ChapterData GetCurrentChapterData()
   {
-    return GameObjectSingleton<DataManager>.Instance.GetChapterData(GameObjectSingleton<GameManager>.Instance.SelectedChapterId);
+    return DataManager.Instance.GetChapterData(GameManager.Instance.SelectedChapterId);
   }
 
   public ItemData GetItemData(ItemID id)
@@ -303,10 +303,10 @@ public class DataManager : GameObjectSingleton<DataManager>
     userData = userInfo.user;
     userData.UpdateMeta();
 
-    GameObjectSingleton<GameManager>.Instance.SelectedChapterId = this.UserChapter;
+    GameManager.Instance.SelectedChapterId = this.UserChapter;
 
     items = new List<ItemData>();
-    foreach (var meta in GameObjectSingleton<MetaDataManager>.Instance.ItemMetas)
+    foreach (var meta in MetaDataManager.Instance.ItemMetas)
     {
       var item = userInfo.userItems.Find(i => i.item_id == meta.id);
       if (item == null)
@@ -321,7 +321,7 @@ public class DataManager : GameObjectSingleton<DataManager>
     }
 
     chapters = new List<ChapterData>();
-    foreach (var meta in GameObjectSingleton<MetaDataManager>.Instance.ChapterMetas)
+    foreach (var meta in MetaDataManager.Instance.ChapterMetas)
     {
       // Chapters marked "N" are left out, so lookups and neighbour searches never see them.
       if (meta.visible.Equals("N"))
@@ -335,7 +335,7 @@ public class DataManager : GameObjectSingleton<DataManager>
       {
         // Chapters before the current one count as fully cleared (best = stage_count). Later
         // chapters get zero and start locked.
-        chapters.Add(new ChapterData((ChapterID)meta.id, GameObjectSingleton<MetaDataManager>.Instance.GetChapterMeta(meta.id).stage_count));
+        chapters.Add(new ChapterData((ChapterID)meta.id, MetaDataManager.Instance.GetChapterMeta(meta.id).stage_count));
       }
       else
       {
@@ -435,13 +435,13 @@ public class ItemData
 
   public void UpdateMeta()
   {
-    metaData = GameObjectSingleton<MetaDataManager>.Instance.GetItemMeta(this.item_id);
+    metaData = MetaDataManager.Instance.GetItemMeta(this.item_id);
     // Level zero reads the level-1 row, so unopened items still show level-1 stats. The next-level
     // rows serve upgrade cost and preview.
-    dpsData = GameObjectSingleton<MetaDataManager>.Instance.GetItemUpgradeMeta(this.item_id, this.dps_lv == 0 ? 1 : this.dps_lv);
-    powData = GameObjectSingleton<MetaDataManager>.Instance.GetItemUpgradeMeta(this.item_id, this.pow_lv == 0 ? 1 : this.pow_lv);
-    dpsNextData = GameObjectSingleton<MetaDataManager>.Instance.GetItemUpgradeMeta(this.item_id, this.dps_lv + 1);
-    powNextData = GameObjectSingleton<MetaDataManager>.Instance.GetItemUpgradeMeta(this.item_id, this.pow_lv + 1);
+    dpsData = MetaDataManager.Instance.GetItemUpgradeMeta(this.item_id, this.dps_lv == 0 ? 1 : this.dps_lv);
+    powData = MetaDataManager.Instance.GetItemUpgradeMeta(this.item_id, this.pow_lv == 0 ? 1 : this.pow_lv);
+    dpsNextData = MetaDataManager.Instance.GetItemUpgradeMeta(this.item_id, this.dps_lv + 1);
+    powNextData = MetaDataManager.Instance.GetItemUpgradeMeta(this.item_id, this.pow_lv + 1);
 
     // Stat is the base plus the current level's increase, or the base alone without a row. For
     // example, base dps 10 with an increase of 5 gives 15.

@@ -62,15 +62,15 @@ public class GameOverPopup : UEPopup
 
     public void OnClickHome()
     {
-        GameObjectSingleton<SoundManager>.Instance.PlayButtonClick();
+        SoundManager.Instance.PlayButtonClick();
         LobbyUI.NeedUpdateUserInfo = true;
-        GameObjectSingleton<DataManager>.Instance.AccGameOverCount++;
-        GameObjectSingleton<GameManager>.Instance.MoveToScene(Scene.LOBBY);
+        DataManager.Instance.AccGameOverCount++;
+        GameManager.Instance.MoveToScene(Scene.LOBBY);
 
-        var chapterMeta = GameObjectSingleton<MetaDataManager>.Instance.GetChapterMeta((int)(GameObjectSingleton<GameManager>.Instance.SelectedChapterId));
-        if (GameObjectSingleton<DataManager>.Instance.CanPlayInterstitial() && chapterMeta != null && Random.Range(0, 100) < chapterMeta.ad_fail )
+        var chapterMeta = MetaDataManager.Instance.GetChapterMeta((int)(GameManager.Instance.SelectedChapterId));
+        if (DataManager.Instance.CanPlayInterstitial() && chapterMeta != null && Random.Range(0, 100) < chapterMeta.ad_fail )
         {
-            GameObjectSingleton<AdmobManager>.Instance.CheckAndShowInterstitial();
+            AdmobManager.Instance.CheckAndShowInterstitial();
         }
 
         Hide();
@@ -78,16 +78,16 @@ public class GameOverPopup : UEPopup
 
     public void OnClickRetryAd()
     {
-        GameObjectSingleton<SoundManager>.Instance.PlayButtonClick();
+        SoundManager.Instance.PlayButtonClick();
 
-        if (GameObjectSingleton<AdmobManager>.Instance.CheckRewardBasedVideo())
+        if (AdmobManager.Instance.CheckRewardBasedVideo())
         {
             StopAllCoroutines();
-            GameObjectSingleton<AdmobManager>.Instance.PlayReward((success) =>
+            AdmobManager.Instance.PlayReward((success) =>
             {
                 if (success)
                 {
-                    GameObjectSingleton<InGameManager>.Instance.ReadyToContinuePlay();
+                    InGameManager.Instance.ReadyToContinuePlay();
                     Hide();
                 }
                 else
@@ -104,33 +104,33 @@ public class GameOverPopup : UEPopup
 
     public void OnClickRetryHeart()
     {
-        GameObjectSingleton<SoundManager>.Instance.PlayButtonClick();
+        SoundManager.Instance.PlayButtonClick();
 
         StopAllCoroutines();
-        GameObjectSingleton<InGameManager>.Instance.UseHeart++;
-        GameObjectSingleton<InGameUI>.Instance.UpdateHeartText();
-        GameObjectSingleton<InGameManager>.Instance.ReadyToContinuePlay();
+        InGameManager.Instance.UseHeart++;
+        InGameUI.Instance.UpdateHeartText();
+        InGameManager.Instance.ReadyToContinuePlay();
         Hide();
     }
 
     public void OnClickBuyHeart()
     {
-        GameObjectSingleton<SoundManager>.Instance.PlayButtonClick();
+        SoundManager.Instance.PlayButtonClick();
 
         StopAllCoroutines();
 
-        var shopData = GameObjectSingleton<MetaDataManager>.Instance.CashShops.Find(shop => shop.id == 80003);
+        var shopData = MetaDataManager.Instance.CashShops.Find(shop => shop.id == 80003);
         if (shopData != null)
         {
-            GameObjectSingleton<PurchaseManager>.Instance.BuyItem(shopData.product_id, (result, orderId) =>
+            PurchaseManager.Instance.BuyItem(shopData.product_id, (result, orderId) =>
             {
                 if (result)
                 {
-                    GameObjectSingleton<NetworkManager>.Instance.PaymentCash(shopData.product_id, orderId, (state, payment) =>
+                    NetworkManager.Instance.PaymentCash(shopData.product_id, orderId, (state, payment) =>
                     {
                         if (state == NetworkState.SUCCESS)
                         {
-                            GameObjectSingleton<InGameUI>.Instance.UpdateHeartText();
+                            InGameUI.Instance.UpdateHeartText();
                             StartCoroutine(StartRetry());
                         }
                         else
@@ -153,15 +153,15 @@ public class GameOverPopup : UEPopup
 
     public void OnClickBouns()
     {
-        GameObjectSingleton<SoundManager>.Instance.PlayButtonClick();
+        SoundManager.Instance.PlayButtonClick();
 
-        if (GameObjectSingleton<AdmobManager>.Instance.CheckRewardBasedVideo())
+        if (AdmobManager.Instance.CheckRewardBasedVideo())
         {
-            GameObjectSingleton<AdmobManager>.Instance.PlayReward((success) =>
+            AdmobManager.Instance.PlayReward((success) =>
             {
                 if (success)
                 {
-                    adBonusCoin = Mathf.Ceil((float)GameObjectSingleton<InGameManager>.Instance.UserBonusCoin / 2f);
+                    adBonusCoin = Mathf.Ceil((float)InGameManager.Instance.UserBonusCoin / 2f);
                     SendResultBonus();
                 }
             });
@@ -194,16 +194,16 @@ public class GameOverPopup : UEPopup
     {
         retryCount = 9;
 
-        gainCoinText.text = Dorteria.Utils.FormatNumber(GameObjectSingleton<InGameManager>.Instance.UserBonusCoin);
-        userBonusCoinText.text = GameObjectSingleton<DataManager>.Instance.UserData.BonusData.bonus_rate + "%";
-        adBounsCoinText.text = Dorteria.Utils.FormatNumber(Mathf.Ceil((float)GameObjectSingleton<InGameManager>.Instance.UserBonusCoin / 2f));
+        gainCoinText.text = Dorteria.Utils.FormatNumber(InGameManager.Instance.UserBonusCoin);
+        userBonusCoinText.text = DataManager.Instance.UserData.BonusData.bonus_rate + "%";
+        adBounsCoinText.text = Dorteria.Utils.FormatNumber(Mathf.Ceil((float)InGameManager.Instance.UserBonusCoin / 2f));
     }
 
     private IEnumerator StartRetry()
     {
         extraLifeAdObj.SetActive(true);
 
-        var heart = GameObjectSingleton<DataManager>.Instance.UserData.heart - GameObjectSingleton<InGameManager>.Instance.UseHeart + GameObjectSingleton<InGameManager>.Instance.GetHeart;
+        var heart = DataManager.Instance.UserData.heart - InGameManager.Instance.UseHeart + InGameManager.Instance.GetHeart;
         extraLifeBuyObj.SetActive(heart == 0);
         extraLifeUseObj.SetActive(heart > 0);
 
@@ -226,11 +226,11 @@ public class GameOverPopup : UEPopup
     private void SendResult()
     {
         {
-            var getCoin = GameObjectSingleton<InGameManager>.Instance.UserBonusCoin;
+            var getCoin = InGameManager.Instance.UserBonusCoin;
 
-            if (GameObjectSingleton<GameManager>.Instance.SelectedChapterId == GameObjectSingleton<DataManager>.Instance.UserChapter)
+            if (GameManager.Instance.SelectedChapterId == DataManager.Instance.UserChapter)
             {
-                GameObjectSingleton<DataManager>.Instance.UserData.stage = GameObjectSingleton<InGameManager>.Instance.CurStage;
+                DataManager.Instance.UserData.stage = InGameManager.Instance.CurStage;
             }
 
             Save();
@@ -238,7 +238,7 @@ public class GameOverPopup : UEPopup
             // A failed save is sent again when the player taps OK, so the coins and hearts are not lost.
             void Save()
             {
-                GameObjectSingleton<NetworkManager>.Instance.SaveGameResult((double)getCoin, GameObjectSingleton<InGameManager>.Instance.GetHeart, GameObjectSingleton<InGameManager>.Instance.UseHeart, (state, result) =>
+                NetworkManager.Instance.SaveGameResult((double)getCoin, InGameManager.Instance.GetHeart, InGameManager.Instance.UseHeart, (state, result) =>
                 {
                     resultSent = state == NetworkState.SUCCESS;
 
@@ -260,7 +260,7 @@ public class GameOverPopup : UEPopup
         {
             var getCoin = adBonusCoin;
 
-            GameObjectSingleton<NetworkManager>.Instance.SaveGameResult((double)getCoin, 0, 0, (state, result) =>
+            NetworkManager.Instance.SaveGameResult((double)getCoin, 0, 0, (state, result) =>
             {
                 LoadingPop.HidePopup();
                 if (state == NetworkState.SUCCESS)
@@ -294,8 +294,8 @@ public class GameOverPopup : UEPopup
 
         yield return new WaitForSeconds(0.5f);
 
-        var baseCoin = GameObjectSingleton<InGameManager>.Instance.UserBonusCoin;
-        var bonusAddedCoin = GameObjectSingleton<InGameManager>.Instance.UserBonusCoin + adBonusCoin;
+        var baseCoin = InGameManager.Instance.UserBonusCoin;
+        var bonusAddedCoin = InGameManager.Instance.UserBonusCoin + adBonusCoin;
 
         var count = 0;
         foreach (var coinObj in bonusCoins)

@@ -71,7 +71,7 @@ public class InGameManager : GameObjectSingleton<InGameManager>
 
     public double AcquriedJewel { get { return acquriedJewel; } }
 
-    public double UserBonusCoin { get { return Mathf.Ceil((float)acquriedCoin * ((float)GameObjectSingleton<DataManager>.Instance.UserData.BonusData.bonus_rate / 100)); } }
+    public double UserBonusCoin { get { return Mathf.Ceil((float)acquriedCoin * ((float)DataManager.Instance.UserData.BonusData.bonus_rate / 100)); } }
 
     public Shooter CurShooter { get { return currentShooter; } }
 
@@ -331,19 +331,19 @@ public class InGameManager : GameObjectSingleton<InGameManager>
         switch (GameManager.Instance.SelectedChapterId)
         {
             case ChapterID.CHAPTER_01:
-                GameObjectSingleton<SoundManager>.Instance.PlayBGM(SoundBGM.bgm_chapter1);
+                SoundManager.Instance.PlayBGM(SoundBGM.bgm_chapter1);
                 break;
             case ChapterID.CHAPTER_02:
-                GameObjectSingleton<SoundManager>.Instance.PlayBGM(SoundBGM.bgm_chapter2);
+                SoundManager.Instance.PlayBGM(SoundBGM.bgm_chapter2);
                 break;
             case ChapterID.CHAPTER_03:
-                GameObjectSingleton<SoundManager>.Instance.PlayBGM(SoundBGM.bgm_chapter3);
+                SoundManager.Instance.PlayBGM(SoundBGM.bgm_chapter3);
                 break;
             case ChapterID.CHAPTER_04:
-                GameObjectSingleton<SoundManager>.Instance.PlayBGM(SoundBGM.bgm_chapter4);
+                SoundManager.Instance.PlayBGM(SoundBGM.bgm_chapter4);
                 break;
             case ChapterID.CHAPTER_05:
-                GameObjectSingleton<SoundManager>.Instance.PlayBGM(SoundBGM.bgm_chapter5);
+                SoundManager.Instance.PlayBGM(SoundBGM.bgm_chapter5);
                 break;
         }
     }
@@ -417,7 +417,7 @@ public class InGameManager : GameObjectSingleton<InGameManager>
 	private IEnumerator SpawnBoss()
 	{
 		canShoot = false;
-		var boss = Instantiate(GameObjectSingleton<ThemeManager>.Instance.bossPrefab).GetComponent<Boss>();
+		var boss = Instantiate(ThemeManager.Instance.bossPrefab).GetComponent<Boss>();
         bosses.Add(boss);
 		yield return StartCoroutine(boss.ShowSpawn(bossData, stageData));
 		canShoot = true;
@@ -537,7 +537,7 @@ public class InGameManager : GameObjectSingleton<InGameManager>
 
     private IEnumerator SpawnCoinCoutine(EnemyData data, Vector3 pos)
     {
-        GameObjectSingleton<SoundManager>.Instance.PlaySFX(SoundFX.spawn_coin);
+        SoundManager.Instance.PlaySFX(SoundFX.spawn_coin);
 
         var count = data.maxHp / stageData.coin_unit;
         var seq = Mathf.CeilToInt(count / (float)MAX_COIN_SPAWN_COUNT_PER_SEC);

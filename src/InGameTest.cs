@@ -10,6 +10,6 @@ public class InGameTest : MonoBehaviour
         SpecData spec = new SpecData();
         spec.Chapter = ChapterMetas;
         spec.Stage = StageMetas;
-        GameObjectSingleton<MetaDataManager>.Instance.SetData(spec);
+        MetaDataManager.Instance.SetData(spec);
     }
 }

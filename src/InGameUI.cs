@@ -56,13 +56,13 @@ public class InGameUI : GameObjectSingleton<InGameUI>
 
     public void UpdateHeartText()
     {
-        this.heartText.text = (GameObjectSingleton<DataManager>.Instance.UserData.heart - GameObjectSingleton<InGameManager>.Instance.UseHeart + GameObjectSingleton<InGameManager>.Instance.GetHeart).ToString();
+        this.heartText.text = (DataManager.Instance.UserData.heart - InGameManager.Instance.UseHeart + InGameManager.Instance.GetHeart).ToString();
     }
 
     public void UpdateProgress()
     {
-        this.targetProgress = GameObjectSingleton<InGameManager>.Instance.GetProgress();
-        this.targetScore = GameObjectSingleton<InGameManager>.Instance.Score;
+        this.targetProgress = InGameManager.Instance.GetProgress();
+        this.targetScore = InGameManager.Instance.Score;
     }
 
     public void GameStart()
@@ -76,9 +76,9 @@ public class InGameUI : GameObjectSingleton<InGameUI>
             });
         }
 
-        if (GameObjectSingleton<InGameManager>.Instance.IsBossStage)
+        if (InGameManager.Instance.IsBossStage)
         {
-            GameObjectSingleton<SoundManager>.Instance.PlayBGM(SoundBGM.bgm_boss);
+            SoundManager.Instance.PlayBGM(SoundBGM.bgm_boss);
         }
     }
 
@@ -141,11 +141,11 @@ public class InGameUI : GameObjectSingleton<InGameUI>
 
         Init();
 
-        GameObjectSingleton<InGameManager>.Instance.PlayBGM();
+        InGameManager.Instance.PlayBGM();
 
-        this.coinText.text = Utils.FormatNumber(GameObjectSingleton<InGameManager>.Instance.AcquiredCoin);
-        this.jewelText.text = Utils.FormatNumber(GameObjectSingleton<InGameManager>.Instance.AcquriedJewel);
-        this.heartText.text = Utils.FormatNumber(GameObjectSingleton<DataManager>.Instance.UserData.heart);
+        this.coinText.text = Utils.FormatNumber(InGameManager.Instance.AcquiredCoin);
+        this.jewelText.text = Utils.FormatNumber(InGameManager.Instance.AcquriedJewel);
+        this.heartText.text = Utils.FormatNumber(DataManager.Instance.UserData.heart);
 
         guideObj.gameObject.SetActive(true);
         guideObj.GetComponent<STweenAlpha>().Begin(0f, 1f, SimpleTweenerEx.EasingType.LinearEasing);
@@ -178,20 +178,20 @@ public class InGameUI : GameObjectSingleton<InGameUI>
 
     protected void OnEnable()
     {
-        if (GameObjectSingleton<DataManager>.Instance != null)
+        if (DataManager.Instance != null)
         {
-            if (GameObjectSingleton<DataManager>.Instance.UserInfo.noAds.Equals("N"))
+            if (DataManager.Instance.UserInfo.noAds.Equals("N"))
             {
-                GameObjectSingleton<AdmobManager>.Instance.PlayBanner();
+                AdmobManager.Instance.PlayBanner();
             }
         }
     }
 
     protected void OnDisable()
     {
-        if (GameObjectSingleton<AdmobManager>.Instance != null)
+        if (AdmobManager.Instance != null)
         {
-            GameObjectSingleton<AdmobManager>.Instance.DestroyBanner();
+            AdmobManager.Instance.DestroyBanner();
         }
     }
 
@@ -200,24 +200,24 @@ public class InGameUI : GameObjectSingleton<InGameUI>
         this.targetProgress = 0f;
         this.curProgress = 0f;
 
-        this.targetScore = GameObjectSingleton<InGameManager>.Instance.Score;
-        this.curScore = GameObjectSingleton<InGameManager>.Instance.Score;
+        this.targetScore = InGameManager.Instance.Score;
+        this.curScore = InGameManager.Instance.Score;
 
         this.progressImage.fillAmount = 0f;
         this.progressBossImage.fillAmount = 0f;
 
         this.scoreText.text = Utils.FormatNumber(this.curScore);
 
-        this.progressNormal.gameObject.SetActive(!GameObjectSingleton<InGameManager>.Instance.IsBossStage);
-        this.progressBoss.gameObject.SetActive(GameObjectSingleton<InGameManager>.Instance.IsBossStage);
+        this.progressNormal.gameObject.SetActive(!InGameManager.Instance.IsBossStage);
+        this.progressBoss.gameObject.SetActive(InGameManager.Instance.IsBossStage);
 
-        if (GameObjectSingleton<InGameManager>.Instance.IsBossStage)
+        if (InGameManager.Instance.IsBossStage)
         {
             this.progressBossImage.fillAmount = 0f;
         }
 
-        this.curStageText.text = GameObjectSingleton<InGameManager>.Instance.CurStage.ToString();
-        if (GameObjectSingleton<InGameManager>.Instance.IsNextBossStage)
+        this.curStageText.text = InGameManager.Instance.CurStage.ToString();
+        if (InGameManager.Instance.IsNextBossStage)
         {
             this.nextBossImageObj.SetActive(true);
             this.nextStageText.text = string.Empty;
@@ -225,7 +225,7 @@ public class InGameUI : GameObjectSingleton<InGameUI>
         else
         {
             this.nextBossImageObj.SetActive(false);
-            this.nextStageText.text = (GameObjectSingleton<InGameManager>.Instance.CurStage + 1).ToString();
+            this.nextStageText.text = (InGameManager.Instance.CurStage + 1).ToString();
         }
     }
 }

@@ -46,24 +46,24 @@ public class ItemUpgradeItem : UEListComponent
 
     public void OnClickSpeedUp()
     {
-        if (GameObjectSingleton<LobbyUI>.Instance.IsEventLocked) return;
+        if (LobbyUI.Instance.IsEventLocked) return;
 
-        GameObjectSingleton<SoundManager>.Instance.PlayButtonClick();
-        if (Data.DpsNextMetaData.dps_need_coin > GameObjectSingleton<DataManager>.Instance.UserCoin)
+        SoundManager.Instance.PlayButtonClick();
+        if (Data.DpsNextMetaData.dps_need_coin > DataManager.Instance.UserCoin)
         {
             MessagePopup.ShowPopup("You need more COIN.", "OK", null);
             return;
         }
 
         LoadingPop.ShowPopup();
-        GameObjectSingleton<NetworkManager>.Instance.UpgradeItemDps(this.itemData.item_id, (NetworkState state, ItemData result) =>
+        NetworkManager.Instance.UpgradeItemDps(this.itemData.item_id, (NetworkState state, ItemData result) =>
         {
             LoadingPop.HidePopup();
             if (state == NetworkState.SUCCESS)
             {
                 upgradeFx.Play();
-                GameObjectSingleton<DataManager>.Instance.UpdateItemInfo(result);
-                GameObjectSingleton<LobbyUpgradeUI>.Instance.UpdateItemList();
+                DataManager.Instance.UpdateItemInfo(result);
+                LobbyUpgradeUI.Instance.UpdateItemList();
             }
             else
             {
@@ -74,24 +74,24 @@ public class ItemUpgradeItem : UEListComponent
 
     public void OnClickPowerUp()
     {
-        if (GameObjectSingleton<LobbyUI>.Instance.IsEventLocked) return;
+        if (LobbyUI.Instance.IsEventLocked) return;
 
-        GameObjectSingleton<SoundManager>.Instance.PlayButtonClick();
-        if (Data.PowNextMetaData.pow_need_coin > GameObjectSingleton<DataManager>.Instance.UserCoin)
+        SoundManager.Instance.PlayButtonClick();
+        if (Data.PowNextMetaData.pow_need_coin > DataManager.Instance.UserCoin)
         {
             MessagePopup.ShowPopup("You need more COIN.", "OK", null);
             return;
         }
 
         LoadingPop.ShowPopup();
-        GameObjectSingleton<NetworkManager>.Instance.UpgradeItemPow(this.itemData.item_id, (NetworkState state, ItemData result) =>
+        NetworkManager.Instance.UpgradeItemPow(this.itemData.item_id, (NetworkState state, ItemData result) =>
         {
             LoadingPop.HidePopup();
             if (state == NetworkState.SUCCESS)
             {
                 upgradeFx.Play();
-                GameObjectSingleton<DataManager>.Instance.UpdateItemInfo(result);
-                GameObjectSingleton<LobbyUpgradeUI>.Instance.UpdateItemList();
+                DataManager.Instance.UpdateItemInfo(result);
+                LobbyUpgradeUI.Instance.UpdateItemList();
             }
             else
             {
@@ -102,25 +102,25 @@ public class ItemUpgradeItem : UEListComponent
 
     public void OnClickGet()
     {
-        if (GameObjectSingleton<LobbyUI>.Instance.IsEventLocked) return;
+        if (LobbyUI.Instance.IsEventLocked) return;
 
-        GameObjectSingleton<SoundManager>.Instance.PlayButtonClick();
-        if (Data.MetaData.buy_price > GameObjectSingleton<DataManager>.Instance.UserCoin)
+        SoundManager.Instance.PlayButtonClick();
+        if (Data.MetaData.buy_price > DataManager.Instance.UserCoin)
         {
             MessagePopup.ShowPopup("You need more COIN.", "OK", null);
             return;
         }
 
         LoadingPop.ShowPopup();
-        GameObjectSingleton<NetworkManager>.Instance.BuyItem(this.itemData.item_id, (NetworkState state, ItemData result) =>
+        NetworkManager.Instance.BuyItem(this.itemData.item_id, (NetworkState state, ItemData result) =>
         {
             LoadingPop.HidePopup();
             if (state == NetworkState.SUCCESS)
             {
                 upgradeFx.Play();
-                GameObjectSingleton<DataManager>.Instance.UpdateItemInfo(result);
-                GameObjectSingleton<LobbyUpgradeUI>.Instance.UpdateItemList();
-                GameObjectSingleton<LobbyUpgradeUI>.Instance.SetSelectedItem((ItemID)Data.item_id);
+                DataManager.Instance.UpdateItemInfo(result);
+                LobbyUpgradeUI.Instance.UpdateItemList();
+                LobbyUpgradeUI.Instance.SetSelectedItem((ItemID)Data.item_id);
             }
             else
             {
@@ -131,35 +131,35 @@ public class ItemUpgradeItem : UEListComponent
 
     public void OnClickSelect()
     {
-        if (GameObjectSingleton<LobbyUI>.Instance.IsEventLocked) return;
+        if (LobbyUI.Instance.IsEventLocked) return;
 
-        GameObjectSingleton<SoundManager>.Instance.PlayButtonClick();
+        SoundManager.Instance.PlayButtonClick();
         if (Data.IsOpened)
         {
-            GameObjectSingleton<LobbyUpgradeUI>.Instance.SetSelectedItem((ItemID)Data.item_id);
+            LobbyUpgradeUI.Instance.SetSelectedItem((ItemID)Data.item_id);
         }
     }
 
     public void OnClickDpsUpAd()
     {
-        if (GameObjectSingleton<LobbyUI>.Instance.IsEventLocked) return;
+        if (LobbyUI.Instance.IsEventLocked) return;
 
-        GameObjectSingleton<SoundManager>.Instance.PlayButtonClick();
-        if (GameObjectSingleton<AdmobManager>.Instance.CheckRewardBasedVideo())
+        SoundManager.Instance.PlayButtonClick();
+        if (AdmobManager.Instance.CheckRewardBasedVideo())
         {
-            GameObjectSingleton<AdmobManager>.Instance.PlayReward((bool success) =>
+            AdmobManager.Instance.PlayReward((bool success) =>
             {
                 if (success)
                 {
                     LoadingPop.ShowPopup();
-                    GameObjectSingleton<NetworkManager>.Instance.UpgradeItemDps(this.itemData.item_id, (NetworkState state, ItemData result) =>
+                    NetworkManager.Instance.UpgradeItemDps(this.itemData.item_id, (NetworkState state, ItemData result) =>
                     {
                         LoadingPop.HidePopup();
                         if (state == NetworkState.SUCCESS)
                         {
                             upgradeFx.Play();
-                            GameObjectSingleton<DataManager>.Instance.UpdateItemInfo(result);
-                            GameObjectSingleton<LobbyUpgradeUI>.Instance.UpdateItemList();
+                            DataManager.Instance.UpdateItemInfo(result);
+                            LobbyUpgradeUI.Instance.UpdateItemList();
                         }
                         else
                         {
@@ -177,23 +177,23 @@ public class ItemUpgradeItem : UEListComponent
 
     public void OnClickPowUpAd()
     {
-        if (GameObjectSingleton<LobbyUI>.Instance.IsEventLocked) return;
+        if (LobbyUI.Instance.IsEventLocked) return;
 
-        if (GameObjectSingleton<AdmobManager>.Instance.CheckRewardBasedVideo())
+        if (AdmobManager.Instance.CheckRewardBasedVideo())
         {
-            GameObjectSingleton<AdmobManager>.Instance.PlayReward((bool success) =>
+            AdmobManager.Instance.PlayReward((bool success) =>
             {
                 if (success)
                 {
                     LoadingPop.ShowPopup();
-                    GameObjectSingleton<NetworkManager>.Instance.UpgradeItemPow(this.itemData.item_id, (NetworkState state, ItemData result) =>
+                    NetworkManager.Instance.UpgradeItemPow(this.itemData.item_id, (NetworkState state, ItemData result) =>
                     {
                         LoadingPop.HidePopup();
                         if (state == NetworkState.SUCCESS)
                         {
                             upgradeFx.Play();
-                            GameObjectSingleton<DataManager>.Instance.UpdateItemInfo(result);
-                            GameObjectSingleton<LobbyUpgradeUI>.Instance.UpdateItemList();
+                            DataManager.Instance.UpdateItemInfo(result);
+                            LobbyUpgradeUI.Instance.UpdateItemList();
                         }
                         else
                         {
@@ -279,9 +279,9 @@ public class ItemUpgradeItem : UEListComponent
             powerUpAdBtn.SetActive(false);
         }
 
-        selected.SetActive(GameObjectSingleton<DataManager>.Instance.UserCurItem == (ItemID)Data.item_id);
+        selected.SetActive(DataManager.Instance.UserCurItem == (ItemID)Data.item_id);
 
-        ItemData prevItemData = GameObjectSingleton<DataManager>.Instance.GetItemData((ItemID)(Data.item_id - 1));
+        ItemData prevItemData = DataManager.Instance.GetItemData((ItemID)(Data.item_id - 1));
         var isLocked = !Data.IsOpened && prevItemData != null && !prevItemData.IsOpened;
         lockedBtn.SetActive(isLocked);
         getBtn.SetActive(!isLocked && !Data.IsOpened);

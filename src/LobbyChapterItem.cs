@@ -23,11 +23,11 @@ public class LobbyChapterItem : MonoBehaviour
 
     public void OnClickMoveToSelect()
     {
-        if (GameObjectSingleton<LobbyUI>.Instance.IsEventLocked) return;
+        if (LobbyUI.Instance.IsEventLocked) return;
 
-        GameObjectSingleton<LobbyUI>.Instance.IsEventLocked = true;
-        GameObjectSingleton<SoundManager>.Instance.PlayButtonClick();
-        GameObjectSingleton<GameManager>.Instance.MoveToScene(Scene.CHAPTER_SELECT, Color.white);
+        LobbyUI.Instance.IsEventLocked = true;
+        SoundManager.Instance.PlayButtonClick();
+        GameManager.Instance.MoveToScene(Scene.CHAPTER_SELECT, Color.white);
     }
 
     public void Unlock()

@@ -23,38 +23,38 @@ public class LobbyChapterUI : GameObjectSingleton<LobbyChapterUI>
 
     public void OnClickPlay()
     {
-        if (GameObjectSingleton<LobbyUI>.Instance.IsEventLocked) return;
+        if (LobbyUI.Instance.IsEventLocked) return;
 
-        GameObjectSingleton<LobbyUI>.Instance.IsEventLocked = true;
-        GameObjectSingleton<SoundManager>.Instance.PlayButtonClick();
-        GameObjectSingleton<GameManager>.Instance.MoveToInGameScene(curChatperUI.ChapterData.ChapterID, Utils.ColorFromHTMLString("#F27FA5"));
+        LobbyUI.Instance.IsEventLocked = true;
+        SoundManager.Instance.PlayButtonClick();
+        GameManager.Instance.MoveToInGameScene(curChatperUI.ChapterData.ChapterID, Utils.ColorFromHTMLString("#F27FA5"));
     }
 
     public void OnClickOfflineReward()
     {
-        if (GameObjectSingleton<LobbyUI>.Instance.IsEventLocked) return;
+        if (LobbyUI.Instance.IsEventLocked) return;
 
-        GameObjectSingleton<SoundManager>.Instance.PlayButtonClick();
+        SoundManager.Instance.PlayButtonClick();
         OfflineRewardPopup.ShowPopup();
     }
 
     public void OnClickPlayDisable()
     {
-        if (GameObjectSingleton<LobbyUI>.Instance.IsEventLocked) return;
+        if (LobbyUI.Instance.IsEventLocked) return;
 
-        GameObjectSingleton<SoundManager>.Instance.PlayButtonClick();
+        SoundManager.Instance.PlayButtonClick();
     }
 
     public void OnClickHeart()
     {
-        GameObjectSingleton<SoundManager>.Instance.PlayButtonClick();
+        SoundManager.Instance.PlayButtonClick();
 
         ExtraHeartPopup.ShowPopup();
     }
 
     public void UpdateTimeReward()
     {
-        double coin = GameObjectSingleton<DataManager>.Instance.UserInfo.offlineRewardCoin;
+        double coin = DataManager.Instance.UserInfo.offlineRewardCoin;
         if (coin > 0)
         {
             this.timeRewardObj.SetActive(true);
@@ -80,24 +80,24 @@ public class LobbyChapterUI : GameObjectSingleton<LobbyChapterUI>
     {
         yield return new WaitUntil(() => DataManager.Instance != null && DataManager.Instance.IsDataLoaded);
 
-        InitChatperData(GameObjectSingleton<DataManager>.Instance.GetCurrentChapterData());
+        InitChatperData(DataManager.Instance.GetCurrentChapterData());
 
         this.playBtn.SetActive(!curChatperUI.ChapterData.Locked);
         this.playBtnDisabled.SetActive(curChatperUI.ChapterData.Locked);
 
         UpdateExtraHeart();
 
-        if (GameObjectSingleton<GameManager>.Instance.NeedOpenChapterId != ChapterID.NONE)
+        if (GameManager.Instance.NeedOpenChapterId != ChapterID.NONE)
         {
-            GameObjectSingleton<GameManager>.Instance.NeedOpenChapterId = ChapterID.NONE;
+            GameManager.Instance.NeedOpenChapterId = ChapterID.NONE;
             StartCoroutine(UnlockChapter());
         }
     }
 
     private void UpdateExtraHeart()
     {
-        this.extraHeartCountText.text = GameObjectSingleton<DataManager>.Instance.UserData.heart.ToString();
-        this.extraHeartEnabled.SetActive(GameObjectSingleton<DataManager>.Instance.UserData.heart > 0 ? true : false);
+        this.extraHeartCountText.text = DataManager.Instance.UserData.heart.ToString();
+        this.extraHeartEnabled.SetActive(DataManager.Instance.UserData.heart > 0 ? true : false);
     }
 
     private void InitChatperData(ChapterData curChatperData)
@@ -129,9 +129,9 @@ public class LobbyChapterUI : GameObjectSingleton<LobbyChapterUI>
 
     private IEnumerator UnlockChapter()
     {
-        GameObjectSingleton<LobbyUI>.Instance.IsEventLocked = true;
+        LobbyUI.Instance.IsEventLocked = true;
 
-        ChapterData curChatperData = GameObjectSingleton<DataManager>.Instance.GetCurrentChapterData();
+        ChapterData curChatperData = DataManager.Instance.GetCurrentChapterData();
         foreach (LobbyChapterItem item in this.chapterUIList)
         {
             item.SetData(DataManager.Instance.GetChapterData(item.ChpaterID));
@@ -159,6 +159,6 @@ public class LobbyChapterUI : GameObjectSingleton<LobbyChapterUI>
 
         unlockFxObj.SetActive(false);
 
-        GameObjectSingleton<LobbyUI>.Instance.IsEventLocked = false;
+        LobbyUI.Instance.IsEventLocked = false;
     }
 }

@@ -11,7 +11,7 @@ public class LobbyGuideUI : MonoBehaviour
             case GuideType.Upgrade:
                 {
                     gameObject.SetActive(false);
-                    GameObjectSingleton<LobbyTabUI>.Instance.MoveToUpgrade();
+                    LobbyTabUI.Instance.MoveToUpgrade();
                     PreferenceManager.SetBoolPreferce(Pref.SHOW_UPGRADE_GUIDE, true);
                 }
                 break;

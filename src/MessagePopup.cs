@@ -46,7 +46,7 @@ public class MessagePopup : UEPopup
 
 	public void OnClickButton1()
 	{
-		GameObjectSingleton<SoundManager>.Instance.PlayButtonClick();
+		SoundManager.Instance.PlayButtonClick();
 
         if (onClickButton1Callback != null) onClickButton1Callback();
 
@@ -55,7 +55,7 @@ public class MessagePopup : UEPopup
 
 	public void OnClickButton2()
 	{
-		GameObjectSingleton<SoundManager>.Instance.PlayButtonClick();
+		SoundManager.Instance.PlayButtonClick();
 
         if (onClickButton2Callback != null) onClickButton2Callback();
 

@@ -17,7 +17,7 @@ public class OfflineRewardPopup : UEPopup
     {
         base.Show(DEFAULT_TWEEN_DURATION);
 
-        valueText.text = Dorteria.Utils.FormatNumber(GameObjectSingleton<DataManager>.Instance.UserInfo.offlineRewardCoin);
+        valueText.text = Dorteria.Utils.FormatNumber(DataManager.Instance.UserInfo.offlineRewardCoin);
     }
 
     public void Hide()
@@ -27,7 +27,7 @@ public class OfflineRewardPopup : UEPopup
 
     public void OnClickGet()
     {
-        GameObjectSingleton<SoundManager>.Instance.PlayButtonClick();
+        SoundManager.Instance.PlayButtonClick();
 
         LoadingPop.ShowPopup();
         GetAdReward("null");
@@ -35,11 +35,11 @@ public class OfflineRewardPopup : UEPopup
 
     public void OnClickGetDouble()
     {
-        GameObjectSingleton<SoundManager>.Instance.PlayButtonClick();
+        SoundManager.Instance.PlayButtonClick();
 
-        if (GameObjectSingleton<AdmobManager>.Instance.CheckRewardBasedVideo())
+        if (AdmobManager.Instance.CheckRewardBasedVideo())
         {
-            GameObjectSingleton<AdmobManager>.Instance.PlayReward((success) =>
+            AdmobManager.Instance.PlayReward((success) =>
             {
                 if (success)
                 {
@@ -56,11 +56,11 @@ public class OfflineRewardPopup : UEPopup
     private void GetAdReward(string type)
     {
         LoadingPop.ShowPopup();
-        GameObjectSingleton<NetworkManager>.Instance.GetOfflineReward(type, (state, result) =>
+        NetworkManager.Instance.GetOfflineReward(type, (state, result) =>
         {
             LoadingPop.HidePopup();
             Hide();
-            GameObjectSingleton<LobbyChapterUI>.Instance.UpdateTimeReward();
+            LobbyChapterUI.Instance.UpdateTimeReward();
         });
     }
 }

@@ -33,7 +33,7 @@ public class PausePopup : UEPopup
 
     public void OnClickResume()
     {
-        GameObjectSingleton<SoundManager>.Instance.PlayButtonClick();
+        SoundManager.Instance.PlayButtonClick();
 
         Time.timeScale = 1;
         Hide();
@@ -41,9 +41,9 @@ public class PausePopup : UEPopup
 
     public void OnClickHome()
     {
-        GameObjectSingleton<SoundManager>.Instance.PlayButtonClick();
+        SoundManager.Instance.PlayButtonClick();
 
-        GameObjectSingleton<GameManager>.Instance.MoveToScene(Scene.LOBBY);
+        GameManager.Instance.MoveToScene(Scene.LOBBY);
         Time.timeScale = 1;
         Hide();
     }
@@ -59,18 +59,18 @@ public class PausePopup : UEPopup
 
         if (on)
         {
-            if (GameObjectSingleton<InGameManager>.Instance.IsBossStage)
+            if (InGameManager.Instance.IsBossStage)
             {
-                GameObjectSingleton<SoundManager>.Instance.PlayBGM(SoundBGM.bgm_boss);
+                SoundManager.Instance.PlayBGM(SoundBGM.bgm_boss);
             }
             else
             {
-                GameObjectSingleton<InGameManager>.Instance.PlayBGM();
+                InGameManager.Instance.PlayBGM();
             }
         }
         else
         {
-            GameObjectSingleton<SoundManager>.Instance.StopBGM();
+            SoundManager.Instance.StopBGM();
         }
     }
 
@@ -85,7 +85,7 @@ public class PausePopup : UEPopup
         settingSwitchMusic.SetOnOff(PreferenceManager.GetBoolPreferce(Pref.BGM, true));
         settingSwitchVibrate.SetOnOff(PreferenceManager.GetBoolPreferce(Pref.VIBRATE, true));
 
-        foreach (var ability in GameObjectSingleton<InGameManager>.Instance.AquiredAbilies)
+        foreach (var ability in InGameManager.Instance.AquiredAbilies)
         {
             var abilityObj = Instantiate(abilityPrefab);
             abilityObj.GetComponent<Image>().sprite = ImageLoader.LoadAbilitySprite(ability.AbilityID);

@@ -22,7 +22,7 @@ public class RatePopup : UEPopup
     
     public void OnClickButtonOK()
     {
-        GameObjectSingleton<SoundManager>.Instance.PlayButtonClick();
+        SoundManager.Instance.PlayButtonClick();
 
         PreferenceManager.SetBoolPreferce(Pref.SHOW_RATE_POP, true);
 

@@ -22,7 +22,7 @@ public class SplashUI : MonoBehaviour
 
     protected IEnumerator Start()
     {
-        versionText.text = GameObjectSingleton<NetworkManager>.Instance.GetServerName() + " " + Application.version;
+        versionText.text = NetworkManager.Instance.GetServerName() + " " + Application.version;
         yield return new WaitForSeconds(1);
         guideText.text = "Connect to candy world..";
         StartCoroutine(WaitGage(10));
@@ -37,12 +37,12 @@ public class SplashUI : MonoBehaviour
 
     private void CheckVersion()
     {
-        GameObjectSingleton<NetworkManager>.Instance.CheckVersion((result, data) =>
+        NetworkManager.Instance.CheckVersion((result, data) =>
         {
             if (result == NetworkState.SUCCESS)
             {
                 StartCoroutine(WaitGage(30));
-                versionText.text = GameObjectSingleton<NetworkManager>.Instance.GetServerName() + " " + Application.version + " " + data.spec_version;
+                versionText.text = NetworkManager.Instance.GetServerName() + " " + Application.version + " " + data.spec_version;
                 switch (data.status)
                 {
                     case 0:
@@ -89,7 +89,7 @@ public class SplashUI : MonoBehaviour
         var savedSpecData = PlayerPrefs.GetString(StringValues.Preference.PREF_SPEC_DATA, string.Empty);
         if (savedSpecVersion != specVersion || string.IsNullOrEmpty(savedSpecData))
         {
-            GameObjectSingleton<NetworkManager>.Instance.GetSpecData(specVersion, (result, data) =>
+            NetworkManager.Instance.GetSpecData(specVersion, (result, data) =>
             {
                 if (result == NetworkState.SUCCESS)
                 {
@@ -110,7 +110,7 @@ public class SplashUI : MonoBehaviour
         else
         {
             var spec = Lib.RapidSheetData.LitJson.JsonMapper.ToObject<SpecData>(savedSpecData);
-            GameObjectSingleton<MetaDataManager>.Instance.SetData(spec);
+            MetaDataManager.Instance.SetData(spec);
             StartCoroutine(WaitGage(50));
             GetConfig();
         }
@@ -118,11 +118,11 @@ public class SplashUI : MonoBehaviour
 
     private void GetConfig()
     {
-        GameObjectSingleton<NetworkManager>.Instance.GetConfig(null, (result, data) =>
+        NetworkManager.Instance.GetConfig(null, (result, data) =>
         {
             if (result == NetworkState.SUCCESS)
             {
-                GameObjectSingleton<DataManager>.Instance.SetConfig(data.config);
+                DataManager.Instance.SetConfig(data.config);
                 StartCoroutine(WaitGage(60));
                 Login();
             }
@@ -150,7 +150,7 @@ public class SplashUI : MonoBehaviour
 
         var platform = (Application.platform == RuntimePlatform.Android) ? "android" : "ios";
         var deviceId = Application.isEditor?  authId + SystemInfo.deviceUniqueIdentifier: SystemInfo.deviceUniqueIdentifier;
-        GameObjectSingleton<NetworkManager>.Instance.Login(authId, platform, deviceId, (state, result) =>
+        NetworkManager.Instance.Login(authId, platform, deviceId, (state, result) =>
         {
             if (state == NetworkState.SUCCESS)
             {
@@ -170,11 +170,11 @@ public class SplashUI : MonoBehaviour
 
     private void GetUserData()
     {
-        GameObjectSingleton<NetworkManager>.Instance.GetUserInfo((state, result) =>
+        NetworkManager.Instance.GetUserInfo((state, result) =>
         {
             if (state == NetworkState.SUCCESS)
             {
-                GameObjectSingleton<DataManager>.Instance.InitUserInfo(result);
+                DataManager.Instance.InitUserInfo(result);
 
                 StartCoroutine(MoveToLobby());
             }
@@ -190,7 +190,7 @@ public class SplashUI : MonoBehaviour
     {
         yield return StartCoroutine(WaitGage(100));
 
-        GameObjectSingleton<GameManager>.Instance.MoveToScene(Scene.LOBBY);
+        GameManager.Instance.MoveToScene(Scene.LOBBY);
     }
 
     private IEnumerator WaitGage(int target)

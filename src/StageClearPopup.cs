@@ -29,10 +29,10 @@ public class StageClearPopup : UEPopup
 
         InitData();
 
-        if (GameObjectSingleton<DataManager>.Instance.CanPlayInterstitial() && GameObjectSingleton<InGameManager>.Instance.StageData != null 
-            && Random.Range(0, 100) < GameObjectSingleton<InGameManager>.Instance.StageData.ad_clear)
+        if (DataManager.Instance.CanPlayInterstitial() && InGameManager.Instance.StageData != null 
+            && Random.Range(0, 100) < InGameManager.Instance.StageData.ad_clear)
         {
-            GameObjectSingleton<AdmobManager>.Instance.CheckAndShowInterstitial();
+            AdmobManager.Instance.CheckAndShowInterstitial();
         }
     }
 
@@ -45,9 +45,9 @@ public class StageClearPopup : UEPopup
     {
         if (clicked) return;
 
-        GameObjectSingleton<SoundManager>.Instance.PlayButtonClick();
+        SoundManager.Instance.PlayButtonClick();
 
-        GameObjectSingleton<InGameManager>.Instance.ReadyToNextPlay(candinates[0]);
+        InGameManager.Instance.ReadyToNextPlay(candinates[0]);
         clicked = true;
         Hide();
     }
@@ -56,9 +56,9 @@ public class StageClearPopup : UEPopup
     {
         if (clicked) return;
 
-        GameObjectSingleton<SoundManager>.Instance.PlayButtonClick();
+        SoundManager.Instance.PlayButtonClick();
 
-        GameObjectSingleton<InGameManager>.Instance.ReadyToNextPlay(candinates[1]);
+        InGameManager.Instance.ReadyToNextPlay(candinates[1]);
         clicked = true;
         Hide();
     }
@@ -67,9 +67,9 @@ public class StageClearPopup : UEPopup
     {
         if (clicked) return;
 
-        GameObjectSingleton<SoundManager>.Instance.PlayButtonClick();
+        SoundManager.Instance.PlayButtonClick();
 
-        GameObjectSingleton<InGameManager>.Instance.ReadyToNextPlay(candinates[2]);
+        InGameManager.Instance.ReadyToNextPlay(candinates[2]);
         clicked = true;
         Hide();
     }
