@@ -159,7 +159,7 @@ public class Boss : PoolObject
             rigidbody2d.velocity = new Vector2(rigidbody2d.velocity.x, 12f);
             InGameCamera.Instance.Shake(InGameCamera.ShakePower.HARD);
             
-            EasyObjectPool.instance.GetObjectFromPool(ThemeManager.Instance.groundFxInfo.poolType, (Vector2)new Vector2(transform.position.x, other.bounds.max.y), Quaternion.Euler(Vector3.zero));
+            EasyObjectPool.instance.GetObjectFromPool(ThemeManager.Instance.groundFxInfo.poolType, new Vector2(transform.position.x, other.bounds.max.y), Quaternion.Euler(Vector3.zero));
             
             Vibrator.Vibrate(40);
             
@@ -183,7 +183,7 @@ public class Boss : PoolObject
     {
         finished = true;
         InGameManager.Instance.StageClear();
-        UnityEngine.Object.Destroy(this.gameObject);
+        Destroy(gameObject);
     }
 
     protected void Shake()

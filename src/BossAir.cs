@@ -19,7 +19,7 @@ public class BossAir : Boss
             rigidbody2d.velocity = new Vector3(rigidbody2d.velocity.x, 10f);
         }
 
-        var distValue = (float)data.curHp / (float)data.maxHp;
+        var distValue = data.curHp / data.maxHp;
 
         if (distValue >= 0.6f)
         {
@@ -45,7 +45,7 @@ public class BossAir : Boss
     
     private float GetYLimitByHp()
     {
-        var distValue = (float)data.curHp / (float)data.maxHp;
+        var distValue = data.curHp / data.maxHp;
 
         if (distValue >= 0.6)
         {

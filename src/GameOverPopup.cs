@@ -67,7 +67,7 @@ public class GameOverPopup : UEPopup
         DataManager.Instance.AccGameOverCount++;
         GameManager.Instance.MoveToScene(Scene.LOBBY);
 
-        var chapterMeta = MetaDataManager.Instance.GetChapterMeta((int)(GameManager.Instance.SelectedChapterId));
+        var chapterMeta = MetaDataManager.Instance.GetChapterMeta((int)GameManager.Instance.SelectedChapterId);
         if (DataManager.Instance.CanPlayInterstitial() && chapterMeta != null && Random.Range(0, 100) < chapterMeta.ad_fail )
         {
             AdmobManager.Instance.CheckAndShowInterstitial();
@@ -225,29 +225,27 @@ public class GameOverPopup : UEPopup
     /// </summary>
     private void SendResult()
     {
+        var getCoin = InGameManager.Instance.UserBonusCoin;
+
+        if (GameManager.Instance.SelectedChapterId == DataManager.Instance.UserChapter)
         {
-            var getCoin = InGameManager.Instance.UserBonusCoin;
+            DataManager.Instance.UserData.stage = InGameManager.Instance.CurStage;
+        }
 
-            if (GameManager.Instance.SelectedChapterId == DataManager.Instance.UserChapter)
+        Save();
+
+        // A failed save is sent again when the player taps OK, so the coins and hearts are not lost.
+        void Save()
+        {
+            NetworkManager.Instance.SaveGameResult(getCoin, InGameManager.Instance.GetHeart, InGameManager.Instance.UseHeart, (state, result) =>
             {
-                DataManager.Instance.UserData.stage = InGameManager.Instance.CurStage;
-            }
+                resultSent = state == NetworkState.SUCCESS;
 
-            Save();
-
-            // A failed save is sent again when the player taps OK, so the coins and hearts are not lost.
-            void Save()
-            {
-                NetworkManager.Instance.SaveGameResult((double)getCoin, InGameManager.Instance.GetHeart, InGameManager.Instance.UseHeart, (state, result) =>
+                if (!resultSent)
                 {
-                    resultSent = state == NetworkState.SUCCESS;
-
-                    if (!resultSent)
-                    {
-                        MessagePopup.ShowPopup("Something went wrong. please try again.", "OK", Save);
-                    }
-                });
-            }
+                    MessagePopup.ShowPopup("Something went wrong. please try again.", "OK", Save);
+                }
+            });
         }
     }
 
@@ -257,23 +255,19 @@ public class GameOverPopup : UEPopup
     private void SendResultBonus()
     {
         LoadingPop.ShowPopup();
+        NetworkManager.Instance.SaveGameResult(adBonusCoin, 0, 0, (state, result) =>
         {
-            var getCoin = adBonusCoin;
-
-            NetworkManager.Instance.SaveGameResult((double)getCoin, 0, 0, (state, result) =>
+            LoadingPop.HidePopup();
+            if (state == NetworkState.SUCCESS)
             {
-                LoadingPop.HidePopup();
-                if (state == NetworkState.SUCCESS)
-                {
-                    resultBonusObj.SetActive(false);
-                    StartCoroutine(ShowBounsCoinGet());
-                }
-                else
-                {
-                    MessagePopup.ShowPopup("Something went wrong. please try again.", "OK", SendResultBonus);
-                }
-            });
-        }
+                resultBonusObj.SetActive(false);
+                StartCoroutine(ShowBounsCoinGet());
+            }
+            else
+            {
+                MessagePopup.ShowPopup("Something went wrong. please try again.", "OK", SendResultBonus);
+            }
+        });
     }
 
     private IEnumerator ShowBounsCoinGet()
@@ -302,7 +296,7 @@ public class GameOverPopup : UEPopup
         {
             yield return new WaitForSeconds(Random.Range(0.025f, 0.05f));
             coinObj.gameObject.SetActive(false);
-            gainCoinText.text = Dorteria.Utils.FormatNumber(Mathf.Lerp((float)baseCoin, (float)bonusAddedCoin, ((float)++count / (float)bonusCoins.Count)));
+            gainCoinText.text = Dorteria.Utils.FormatNumber(Mathf.Lerp((float)baseCoin, (float)bonusAddedCoin, (float)++count / bonusCoins.Count));
         }
 
         gainCoinText.text = Dorteria.Utils.FormatNumber(bonusAddedCoin);

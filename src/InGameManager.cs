@@ -96,7 +96,7 @@ public class InGameManager : GameObjectSingleton<InGameManager>
 				max += boss.MaxHp;
 			}
 
-			return (float)cur / (float)max;
+			return cur / max;
 		}
 		else
 		{
@@ -546,12 +546,12 @@ public class InGameManager : GameObjectSingleton<InGameManager>
 
         for (var i = 0; i < count; i++)
         {
-            var data2 = new CoinData();
-            data2.value = (stageData.coin_unit < 3) ? stageData.coin_unit : Random.Range(stageData.coin_unit - halfCoint, stageData.coin_unit + halfCoint + 1);
+            var coinData = new CoinData();
+            coinData.value = (stageData.coin_unit < 3) ? stageData.coin_unit : Random.Range(stageData.coin_unit - halfCoint, stageData.coin_unit + halfCoint + 1);
 
             var obj = EasyObjectPool.instance.GetObjectFromPool(PoolObjectType.gold_coin, pos, Quaternion.Euler(Vector3.zero));
             var coin = obj.GetComponent<Coin>();
-            coin.SetData(data2);
+            coin.SetData(coinData);
 
             if (seqCount++ > seq)
             {
@@ -562,12 +562,12 @@ public class InGameManager : GameObjectSingleton<InGameManager>
 
 		if (data.maxHp % stageData.coin_unit > 0)
 		{
-            var data2 = new CoinData();
-            data2.value = data.maxHp % stageData.coin_unit;
+            var coinData = new CoinData();
+            coinData.value = data.maxHp % stageData.coin_unit;
 
             var obj = EasyObjectPool.instance.GetObjectFromPool(PoolObjectType.gold_coin, pos, Quaternion.Euler(Vector3.zero));
             var coin = obj.GetComponent<Coin>();
-            coin.SetData(data2);
+            coin.SetData(coinData);
         }
     }
 
