@@ -94,16 +94,16 @@ public class BossBody : MonoBehaviour
         if (skeletonAnimation == null)
             return;
         
-        Animation aniNameTemp = animationList.Find(a => a.Name.Equals(animationName));
+        Animation aniData = animationList.Find(a => a.Name.Equals(animationName));
         
-        if(aniNameTemp == null)
+        if(aniData == null)
         {
             skeletonAnimation.AnimationName = "";
             return;
         }
 
         skeletonAnimation.loop = _loop;
-        skeletonAnimation.AnimationName = aniNameTemp.Name;
+        skeletonAnimation.AnimationName = aniData.Name;
 
         if (isInit)
         {

@@ -46,21 +46,21 @@ public class BossShoot : Boss
             
         yield return new WaitForSeconds(0.2f);
             
-        var effectTransform = ObjectPool.EasyObjectPool.instance.GetObjectFromPool(bulletPoolInfo.poolType, this.transform.position, this.transform.rotation);
-        var effect = effectTransform.GetComponent<BossBullet>();
-        effect.Init(new Vector3(-3.5f, -12f, 0f), bulletDestroyPoolInfo.poolType);
+        var bulletObj = ObjectPool.EasyObjectPool.instance.GetObjectFromPool(bulletPoolInfo.poolType, this.transform.position, this.transform.rotation);
+        var bullet = bulletObj.GetComponent<BossBullet>();
+        bullet.Init(new Vector3(-3.5f, -12f, 0f), bulletDestroyPoolInfo.poolType);
             
         yield return new WaitForSeconds(0.1f);
         
-        effectTransform = ObjectPool.EasyObjectPool.instance.GetObjectFromPool(bulletPoolInfo.poolType, this.transform.position, this.transform.rotation);
-        effect = effectTransform.GetComponent<BossBullet>();
-        effect.Init(new Vector3(0f, -12f, 0f), bulletDestroyPoolInfo.poolType);
+        bulletObj = ObjectPool.EasyObjectPool.instance.GetObjectFromPool(bulletPoolInfo.poolType, this.transform.position, this.transform.rotation);
+        bullet = bulletObj.GetComponent<BossBullet>();
+        bullet.Init(new Vector3(0f, -12f, 0f), bulletDestroyPoolInfo.poolType);
             
         yield return new WaitForSeconds(0.1f);
             
-        effectTransform = ObjectPool.EasyObjectPool.instance.GetObjectFromPool(bulletPoolInfo.poolType, this.transform.position, this.transform.rotation);
-        effect = effectTransform.GetComponent<BossBullet>();
-        effect.Init(new Vector3(3.5f, -12f, 0f), bulletDestroyPoolInfo.poolType);
+        bulletObj = ObjectPool.EasyObjectPool.instance.GetObjectFromPool(bulletPoolInfo.poolType, this.transform.position, this.transform.rotation);
+        bullet = bulletObj.GetComponent<BossBullet>();
+        bullet.Init(new Vector3(3.5f, -12f, 0f), bulletDestroyPoolInfo.poolType);
             
         yield return new WaitForSeconds(0.1f);
             

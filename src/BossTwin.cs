@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class BossTwin : Boss
 {
-    private bool canSpawnTween;
+    private bool canSpawnTwin;
 
     /// <summary>
     ///     Boss 객체 초기화
@@ -25,7 +25,7 @@ public class BossTwin : Boss
     {
         base.Hit(power);
 
-        if (canSpawnTween && CurHp / MaxHp < 0.3f)
+        if (canSpawnTwin && CurHp / MaxHp < 0.3f)
         {
             var twinBossObj = Instantiate(ThemeManager.Instance.bossPrefab);
             var twinBossComponent = twinBossObj.GetComponent<BossTwin>();
@@ -35,7 +35,7 @@ public class BossTwin : Boss
             InGameManager.Instance.Bosses.Add(twinBossComponent);
 
             rigidbody2d.velocity = new Vector3(-2, 2, 0);
-            canSpawnTween = false;
+            canSpawnTwin = false;
         }
     }
 
@@ -45,7 +45,7 @@ public class BossTwin : Boss
         rigidbody2d.gravityScale = GetGravityScale(Random.Range(1, 5));
 
         bounceStarted = true;
-        canSpawnTween = true;
+        canSpawnTwin = true;
 
         // 보스 레이어 초기화
         Index = 0;
